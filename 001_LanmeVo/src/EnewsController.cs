@@ -1,0 +1,105 @@
+namespace LanmeVo
+{
+    using System;
+    using System.Threading.Tasks;
+    using Xamarin.Forms;
+
+    class EnewsController
+    {
+
+        //******************************************************************
+        public async Task<int> cf_show_url(ContentPage acp_page, string as_name, string as_url, bool ab_pdf)
+        {
+            NewsLetter_ex lv_e = new NewsLetter_ex();
+            PageWeb lp_pw;
+            PageWebPDF ml_web;
+            lv_e.subject = as_name;
+            lv_e.url = as_url;
+
+            // Case-insensitive match on ".pdf" anywhere after the first character, or ab_pdf
+            // forces PDF. For example, "x/a.PDF?v=1" counts as a PDF.
+            if ((as_url.ToLower().IndexOf(".pdf") > 0) | ab_pdf)
+            {
+                lv_e.attachment = as_url;
+                lv_e.attachment_desc = as_name;
+                // On any other platform a PDF link opens nothing.
+                if ((Device.RuntimePlatform == "Android") || (Device.RuntimePlatform == "UWP") || (Device.RuntimePlatform == "iOS") )
+                {
+                    if ((Device.Idiom == TargetIdiom.Tablet) || (Device.Idiom == TargetIdiom.Desktop))
+                    {
+                        // If no detail-pane page is registered, nothing is shown on tablets or
+                        // desktops.
+                        PageMD lp_page = cl_globals.cp_md_page;
+                        if (lp_page != null)
+                        {
+                            // On iOS the page is wrapped in a NavigationPage so the detail pane
+                            // gets a navigation bar.
+                            if (Device.RuntimePlatform == "iOS")
+                            {
+                                ml_web = new PageWebPDF(lv_e, false);
+                                lp_page.Detail = new NavigationPage(ml_web);
+                            }
+                            else
+                            {
+                                ml_web = new PageWebPDF(lv_e, false);
+                                lp_page.Detail = ml_web;
+                            }
+                        }
+                    }
+                    else
+                    {
+                        ml_web = new PageWebPDF(lv_e, false);
+                        await acp_page.Navigation.PushAsync(ml_web);
+                    }
+                }
+            }
+            else
+            {
+                if ( (as_url.Contains("newsletter-host.example")) || (as_url.Contains("bulletin-app.example")) || (as_url.Contains("192.168.15.2")) )
+                {
+                   
+                    // Picks the separator so the tags extend an existing query. "a/b" becomes
+                    // "a/b?src=S&did=D", and "a?x=1" becomes "a?x=1&src=S&did=D".
+                    if ( as_url.Contains("?") )
+                    {
+                        as_url = as_url + "&";
+                    }
+                    else
+                    {
+                        as_url = as_url + "?";
+                    }
+                    // Only the device id is URL-encoded; cp_source is appended as-is.
+                    string ls_id = System.Net.WebUtility.UrlEncode(cl_globals.cp_source_device_id);
+                    as_url = as_url + "src=" + cl_globals.cp_source + "&did=" + ls_id;
+                    // The tagged URL replaces the original, so the page loads the version with the
+                    // tags.
+                    lv_e.url = as_url; 
+                    
+                }
+                lp_pw = new PageWeb(lv_e, PageWeb.e_mode.direct);
+                // Unlike the PDF branch, this path has no platform check.
+                if ((Device.Idiom == TargetIdiom.Tablet) || (Device.Idiom == TargetIdiom.Desktop))
+                {
+                    PageMD lp_page = cl_globals.cp_md_page;
+                    if (lp_page != null)
+                    {
+                        if (Device.RuntimePlatform == "iOS")
+                        {
+                            lp_page.Detail = new NavigationPage(lp_pw);
+                        }
+                        else
+                        {
+                            lp_page.Detail = lp_pw;
+                        }
+                    }
+                }
+                else
+                {
+                    await acp_page.Navigation.PushAsync(lp_pw);
+                }
+            }
+
+            return 0;
+        }
+    }
+}
