@@ -153,7 +153,7 @@ namespace LanmeVo
                     }
                     else
                     {
-                        PageInfo lp_page = new PageInfo();
+                        PageSummary lp_page = new PageSummary();
                         await cl_globals.cp_main_page.Navigation.PushAsync(lp_page);
                     }
                 }, ToolbarItemOrder.Default, 0));

@@ -55,7 +55,7 @@ namespace LanmeVo
             }
             else
             {
-                if ( (as_url.Contains("newsletter-host.example")) || (as_url.Contains("bulletin-app.example")) || (as_url.Contains("192.168.15.2")) )
+                if ( (as_url.Contains("newsletter-host.example")) || (as_url.Contains("bulletin-app.example")) || (as_url.Contains(new Uri(cl_globals.cp_local_server).Host)) )
                 {
                    
                     // Picks the separator so the tags extend an existing query. "a/b" becomes

@@ -32,7 +32,7 @@ namespace LanmeVo
 			// not throw here. The value must match that id in type as well as content to get the
 			// push colour.
 			if ( PageNews.is_push_email_id.Equals(value) )
-				c = cl_globals.cp_c_push;
+				c = cl_globals.cp_c_push_background;
 			else
 				c = cl_globals.cp_c_list;
 
@@ -48,7 +48,7 @@ namespace LanmeVo
 			Color c;
 			
 			if ( PageNews.is_push_email_id.Equals(value) )
-				c = cl_globals.cp_c_push;
+				c = cl_globals.cp_c_push_background;
 			else
 				c = cl_globals.cp_c_list;
 			

@@ -1,7 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using System.Globalization;
 using System.Linq;
+using System.Threading.Tasks;
 
 using Xamarin.Essentials;
 using Xamarin.Forms;
@@ -9,6 +11,218 @@ using Xamarin.Forms;
 
 namespace LanmeVo
 {
+	/// <summary>
+	/// Push settings: one group per stored school, one switch per publication. A user's flip goes
+	/// through cp_m_grouped, whose setter saves the changed rows at the service.
+	/// </summary>
+	public class PageSettings : ContentPage
+	{
+		public static ObservableCollection<SettingsCustomerModel> im_settings_grouped = new ObservableCollection<SettingsCustomerModel>();
+		/// <summary>
+		/// [group][row] true: that switch's next Toggled was raised by code, not by the user.
+		/// </summary>
+		public static Dictionary<int, Dictionary<int, bool>> id_manual_switch = new Dictionary<int, Dictionary<int, bool>>();
+		/// <summary>
+		/// True while code redraws the list, so the switches' Toggled events do not echo back.
+		/// </summary>
+		public static bool ib_master_manual_switch = false;
+		public ListView lv_settings = new ListView { RowHeight = -1, HasUnevenRows = true, IsGroupingEnabled = true };
+		public ActivityIndicator ai_loading = new ActivityIndicator { IsRunning = true, IsVisible = false, TranslationY = 32 };
+
+		public ObservableCollection<SettingsCustomerModel> cp_m_grouped
+		{
+			get { return im_settings_grouped; }
+			set { im_settings_grouped = value; cf_save_changes(); }
+		}
+
+		public PageSettings()
+		{
+			(new AppToolbar()).cf_set_settings_toolbar(this);
+			Title = "Settings";
+			lv_settings.SeparatorColor = cl_globals.cp_c_separator_color;
+			lv_settings.ItemTemplate = new DataTemplate(typeof(PageSettingsCell));
+			lv_settings.GroupHeaderTemplate = new DataTemplate(typeof(PageSettingsGroupHeaderCell));
+			Content = new StackLayout { BackgroundColor = cl_globals.cp_c_list_header, Children = { ai_loading, lv_settings } };
+			cf_reload_list();
+		}
+
+		/// <summary>
+		/// A publication whose password has not been given is locked and its switch disabled; so
+		/// are all switches of a school not registered for push.
+		/// </summary>
+		public async void cf_reload_list()
+		{
+			EnewsData lo_data = new EnewsData { cp_cache = false };
+			ObservableCollection<SettingsCustomerModel> lm_grouped = new ObservableCollection<SettingsCustomerModel>();
+			ai_loading.IsVisible = true;
+			foreach (CustomerModel lo_cust in App.AppSettings.cp_customers.ToList())
+			{
+				SettingsCustomerModel lo_group = new SettingsCustomerModel { customer_name = lo_cust.name, customer_code = lo_cust.code, cp_group = lm_grouped.Count };
+				push_settings lo_push = null;
+				try
+				{
+					lo_push = await lo_data.cf_get_push_settings(lo_cust.code);
+				}
+				catch (cl_exception) { }
+				push_settingsBook[] lm_books = lo_push?.Items ?? new push_settingsBook[0];
+				for (int i = 0; i < lm_books.Length; i++)
+				{
+					bool lb_locked = lm_books[i].cp_password_id > 0 && !App.AppSettings.cf_get_password(lm_books[i].cp_address_books_id).password_ok;
+					lo_group.Add(new SettingsBook_ex
+					{
+						customer_code = lo_cust.code,
+						cp_address_books_id = lm_books[i].cp_address_books_id,
+						address_book_desc = lm_books[i].address_book_desc,
+						cp_password_id = lm_books[i].cp_password_id,
+						push = lm_books[i].push,
+						cp_selected = lm_books[i].push == "Y",
+						cp_lock_icon = lb_locked ? cl_globals.cp_image_prefix + "lock.png" : "",
+						cp_enabled = !lb_locked && lo_cust.push_initiated == "Y",
+						cp_group = lo_group.cp_group,
+						cp_row = i,
+						cp_last_row = (i == lm_books.Length - 1)
+					});
+				}
+				lm_grouped.Add(lo_group);
+			}
+			im_settings_grouped = lm_grouped;
+			ai_loading.IsVisible = false;
+			cf_redraw();
+		}
+
+		/// <summary>
+		/// Sets a switch from code and saves it; ab_redraw false leaves the redraw to the caller.
+		/// </summary>
+		public void cf_set_switch(int group, int row, bool state, bool ab_redraw)
+		{
+			im_settings_grouped[group][row].cp_selected = state;
+			cp_m_grouped = im_settings_grouped;
+			if (ab_redraw)
+			{
+				cf_redraw();
+			}
+		}
+
+		/// <summary>
+		/// Rebinds the list so the cells show the model's values.
+		/// </summary>
+		public void cf_redraw()
+		{
+			ib_master_manual_switch = true;
+			lv_settings.ItemsSource = null;
+			lv_settings.ItemsSource = im_settings_grouped;
+			ib_master_manual_switch = false;
+		}
+
+		/// <summary>
+		/// Marks this device's unread newsletters read for one school ("" for all stored schools),
+		/// then refreshes the unread count and tells the user.
+		/// </summary>
+		public async Task cf_reset_unread(string customer_code)
+		{
+			EnewsData lo_data = new EnewsData { cp_cache = false };
+			string ls_result;
+			try
+			{
+				ls_result = await lo_data.cf_reset_unread(customer_code);
+			}
+			catch (cl_exception le)
+			{
+				ls_result = le.Message;
+			}
+			await lo_data.cf_get_unread(cl_globals.cp_device_id, cl_globals.cp_source, "U");
+			await cl_globals.cp_main_page.DisplayAlert(cl_globals.cp_app_name, ls_result == "0" ? "Unread alerts have been marked as read." : ls_result, "ok");
+		}
+
+		/// <summary>
+		/// Saves at the service each row whose switch differs from the push value the service holds;
+		/// a failure puts the row back and says why.
+		/// </summary>
+		private async void cf_save_changes()
+		{
+			List<SettingsBook_ex> lm_changed = im_settings_grouped.SelectMany(g => g).Where(b => b.cp_selected != (b.push == "Y")).ToList();
+			foreach (SettingsBook_ex lo_book in lm_changed)
+			{
+				lo_book.push = lo_book.cp_selected ? "Y" : "N";
+			}
+			foreach (SettingsBook_ex lo_book in lm_changed)
+			{
+				bool lb_on = lo_book.push == "Y";
+				string ls_result;
+				try
+				{
+					ls_result = await new EnewsData { cp_cache = false }.cf_set_push_setting(lo_book.customer_code, lo_book.cp_address_books_id, lb_on);
+				}
+				catch (cl_exception le)
+				{
+					ls_result = le.Message;
+				}
+				if (ls_result != "0")
+				{
+					lo_book.push = lb_on ? "N" : "Y";
+					lo_book.cp_selected = !lb_on;
+					cf_redraw();
+					await cl_globals.cp_main_page.DisplayAlert(cl_globals.cp_app_name, ls_result, "ok");
+				}
+			}
+		}
+	}
+
+	/// <summary>
+	/// A stored school's publications in the settings list.
+	/// </summary>
+	public class SettingsCustomerModel : ObservableCollection<SettingsBook_ex>
+	{
+		public string customer_name { get; set; }
+		public string customer_code { get; set; }
+		public int cp_group { get; set; }
+		public int cp_row { get; set; }
+	}
+
+	/// <summary>
+	/// A publication's push setting as its settings row shows it; push is what the service holds.
+	/// </summary>
+	public class SettingsBook_ex : push_settingsBook
+	{
+		public string customer_code { get; set; }
+		public string cp_lock_icon { get; set; }
+		public bool cp_selected { get; set; }
+		public bool cp_enabled { get; set; }
+		public int cp_group { get; set; }
+		public int cp_row { get; set; }
+		public bool cp_last_row { get; set; }
+	}
+
+	public class PageSettingsSwitchValueConverter : IValueConverter
+	{
+		public object Convert(object value, Type targetType, object parameter, CultureInfo culture) { return value is bool && (bool)value; }
+		public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture) { return value is bool && (bool)value; }
+	}
+
+	public class PageSettingsSwitchEnabledConverter : IValueConverter
+	{
+		public object Convert(object value, Type targetType, object parameter, CultureInfo culture) { return value is bool && (bool)value; }
+		public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture) { throw new NotSupportedException(); }
+	}
+
+	/// <summary>
+	/// A group or row number; anything else is -1, which the cells skip.
+	/// </summary>
+	public class PageSettingsGroupRowIDConverter : IValueConverter
+	{
+		public object Convert(object value, Type targetType, object parameter, CultureInfo culture) { return value is int ? value : -1; }
+		public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture) { throw new NotSupportedException(); }
+	}
+
+	/// <summary>
+	/// True (visible) only on a group's last row.
+	/// </summary>
+	public class PageSettingsLastRowIDConverter : IValueConverter
+	{
+		public object Convert(object value, Type targetType, object parameter, CultureInfo culture) { return value is bool && (bool)value; }
+		public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture) { throw new NotSupportedException(); }
+	}
+
 	#region cells
 		public class PageSettingsCell : ViewCell
 		{

@@ -14,10 +14,11 @@ namespace LanmeVo
         /// <summary>
         /// These x-prefixed addresses are used only when ib_live is false.
         /// </summary>
-        static string xis_urla = "http://192.168.15.2/enews/action.aspx?"; //ip address of webserver for pointing directly to service when not running on port 80
-        static string xis_urle = "http://192.168.15.2/enews/viewemail.aspx?";
-        static string xis_urlf = "http://192.168.15.2/enews/viewfile.aspx?";
-        static string xis_urlp = "http://192.168.15.2/enews/pdfjs/web/viewer.html?file=";
+        static string xis_local_server = "http://192.168.15.2"; //address of the local web service (cp_local_server); add the port when not running on port 80, e.g. http://127.0.0.1:5080
+        static string xis_urla { get { return xis_local_server + "/enews/action.aspx?"; } }
+        static string xis_urle { get { return xis_local_server + "/enews/viewemail.aspx?"; } }
+        static string xis_urlf { get { return xis_local_server + "/enews/viewfile.aspx?"; } }
+        static string xis_urlp { get { return xis_local_server + "/enews/pdfjs/web/viewer.html?file="; } }
         static string xis_urlp2 = "http://localhost:50042/image/pdf?url=";
 		static string xis_csn = "";
 		static string xis_csi = "";
@@ -79,6 +80,7 @@ namespace LanmeVo
         public static PageMD cp_md_page { get; set; } //master detail page that contains our master and detail navigation pages
         public static NavigationPage cp_nav_page { get; set; } //the first page in the detail navigation page we use to push pages on the stack
         public static bool cp_live { get { return ib_live; } } //bool to see if we are going to live uri or local uri
+        public static string cp_local_server { get { return xis_local_server; } set { xis_local_server = value; } } //root of the local web service used when ib_live is false
         /// <summary>
         /// Only the live address is rewritten for the "galdetotest" app: "/1.0/" becomes
         /// "/0.0/", so ".../ws/1.0/action.aspx?" is read as ".../ws/0.0/action.aspx?". The local
