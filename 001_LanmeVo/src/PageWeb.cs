@@ -280,11 +280,10 @@ namespace LanmeVo
 				    ls1.IndexOf ("\timage/gif\t", StringComparison.OrdinalIgnoreCase) >= 0) {
 				    // For images, the "stream" field is switched to "inline" and the payload is
 				    // encrypted again. The URL is rebuilt as prefix + payload + remaining query.
-				    // Note that ls_modified is appended without its leading '&'.
 				    ls1 = ls1.Replace ("\tstream\t", "\tinline\t");
 				    ls1 = ic_encrypt.Encrypt (ls1);
 				    ls2 = System.Net.WebUtility.UrlEncode (ls1);
-				    ls1 = as_url.Substring (0, i1 + 19) + ls2 + ls_modified;
+				    ls1 = as_url.Substring (0, i1 + 19) + ls2 + (ls_modified == "" ? "" : "&" + ls_modified);
 			    } else
 				    ls1 = as_url;
 		    } else {

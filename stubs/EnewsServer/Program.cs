@@ -51,10 +51,9 @@ namespace EnewsServer
             l_app.MapGet("/enews/files/{name}", (string name, HttpContext c) => l_store.cf_file(name, c.Request.Query) is byte[] b ? Results.Bytes(b, cl_store.cf_type(name)) : Results.NotFound());
             l_app.MapGet("/enews/Image/Attachment", (HttpContext c) =>
             {
-                // Payload: file, content type, stream|inline, title. The app may append "f=name" straight after it.
+                // Payload: file, content type, stream|inline, title.
                 string ls_a = c.Request.Query["a"].ToString().Replace(' ', '+');
                 string ls_payload = l_enc.Decrypt(ls_a);
-                if (ls_payload == "" && ls_a.LastIndexOf("f=") > 0) ls_payload = l_enc.Decrypt(ls_a.Substring(0, ls_a.LastIndexOf("f=")));
                 string[] ls_fields = ls_payload.Split('\t');
                 byte[] lb_file = ls_fields.Length >= 4 ? l_store.cf_file(ls_fields[0], null) : null;
                 if (lb_file == null) return Results.NotFound();
