@@ -6,6 +6,7 @@ using System.Threading.Tasks;
 using Android.Content;
 using Android.Graphics;
 using Android.OS;
+using LanmeVo;
 using LanmeVo.Droid;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;

@@ -19,6 +19,7 @@ using System.IO;
 using System.Net;
 using System.Threading;
 
+[assembly: ExportRenderer(typeof(WebViewEx), typeof(LanmeVo.Droid.WebViewExRenderer))]
 namespace LanmeVo.Droid
 {
     [Activity(Name = "com.galdeto.renmelin.MainActivity", Label = "@string/ApplicationName", Icon = "@drawable/icon", Theme = "@style/MainTheme", MainLauncher = false,  Exported = true, ConfigurationChanges = ConfigChanges.ScreenSize | ConfigChanges.Orientation)]

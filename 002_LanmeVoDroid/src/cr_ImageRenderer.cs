@@ -1,3 +1,4 @@
+using LanmeVo;
 using LanmeVo.Droid;
 using Android.Content;
 using Android.Graphics;
