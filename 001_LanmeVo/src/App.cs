@@ -24,7 +24,7 @@ namespace LanmeVo
             DependencyService.Get<Icl_actions>().cf_set_app_colours(lp_nav);
             if (Device.Idiom == TargetIdiom.Tablet || Device.Idiom == TargetIdiom.Desktop)
             {
-                lp_nav.Title = ""; //the master page must have a title
+                lp_nav.Title = cl_globals.cp_app_name; //the master page must have a title
                 cl_globals.cp_md_page = new PageMD(lp_nav, new PageSummary());
                 MainPage = cl_globals.cp_md_page;
             }

@@ -508,9 +508,10 @@ namespace LanmeVo
                                 App.AppSettings.cf_add_customer(l_cust_model, i == 0);
                                 string push_done = "Y";
                                 string s_error = await l_enews.cf_set_settings_by_customer(l_cust_model, push_done);
-                                // A result other than "0" is treated as an error. The customer is
-                                // saved again with push_initiated "N" and the message is shown.
-                                if (s_error != "0")
+                                // A result other than "0" or "-37" (the school has a password) is
+                                // an error. The customer is saved again with push_initiated "N"
+                                // and the message is shown.
+                                if (s_error != "0" && s_error != "-37")
                                 {
                                     l_cust_model.push_initiated = "N";
                                     App.AppSettings.cf_add_customer(l_cust_model, false);

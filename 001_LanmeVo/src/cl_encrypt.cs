@@ -1,32 +1,25 @@
 using System;
-using System.IO;
 using System.Security.Cryptography;
 using System.Text;
 
 namespace LanmeVo
 {
     /// <summary>
-    /// AES with the key kept here; the text is Base64 of the IV followed by the cipher text. It uses
-    /// no other app class, as the service builds this same file.
+    /// AES with the key and IV kept here, so the same text always gives the same Base64 payload
+    /// (PageWeb re-encrypts a loaded attachment address and must get that address back). It uses no
+    /// other app class, as the service builds this same file.
     /// </summary>
     public class cl_encrypt
     {
         static readonly byte[] ib_key = Encoding.UTF8.GetBytes("LanmeVo-eNews-attachment-key-256");
+        static readonly byte[] ib_iv = Encoding.UTF8.GetBytes("LanmeVo-eNews-iv");
 
         public string Encrypt(string as_text)
         {
             using (Aes l_aes = Aes.Create())
             {
-                l_aes.Key = ib_key;
-                l_aes.GenerateIV();
                 byte[] lb_text = Encoding.UTF8.GetBytes(as_text);
-                using (MemoryStream l_ms = new MemoryStream())
-                {
-                    l_ms.Write(l_aes.IV, 0, l_aes.IV.Length);
-                    using (CryptoStream l_cs = new CryptoStream(l_ms, l_aes.CreateEncryptor(), CryptoStreamMode.Write))
-                        l_cs.Write(lb_text, 0, lb_text.Length);
-                    return Convert.ToBase64String(l_ms.ToArray());
-                }
+                return Convert.ToBase64String(l_aes.CreateEncryptor(ib_key, ib_iv).TransformFinalBlock(lb_text, 0, lb_text.Length));
             }
         }
 
@@ -40,12 +33,7 @@ namespace LanmeVo
                 byte[] lb_all = Convert.FromBase64String(as_text);
                 using (Aes l_aes = Aes.Create())
                 {
-                    l_aes.Key = ib_key;
-                    byte[] lb_iv = new byte[16];
-                    Array.Copy(lb_all, lb_iv, 16);
-                    l_aes.IV = lb_iv;
-                    byte[] lb_text = l_aes.CreateDecryptor().TransformFinalBlock(lb_all, 16, lb_all.Length - 16);
-                    return Encoding.UTF8.GetString(lb_text);
+                    return Encoding.UTF8.GetString(l_aes.CreateDecryptor(ib_key, ib_iv).TransformFinalBlock(lb_all, 0, lb_all.Length));
                 }
             }
             catch (Exception)

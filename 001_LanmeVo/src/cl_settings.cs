@@ -135,6 +135,7 @@ namespace LanmeVo
             }
             cl_globals.cp_csc = am_customer?.code ?? "";
             cl_globals.cp_csn = am_customer?.name ?? "";
+            PageBooks.ib_do_refresh = true; //the books list shows the new current school when it next appears
         }
 
         public CustomerModel cf_get_customer(string as_code)

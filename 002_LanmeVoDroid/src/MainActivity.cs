@@ -284,6 +284,16 @@ namespace LanmeVo.Droid
                 };
             }
         }
+
+        // A new Uri (e.g. an attachment image re-encrypted to show inline) is loaded in place
+        protected override void OnElementPropertyChanged(object sender, PropertyChangedEventArgs e)
+        {
+            base.OnElementPropertyChanged(sender, e);
+            if (e.PropertyName == WebViewEx.UriProperty.PropertyName)
+            {
+                Control.LoadUrl(((WebViewEx)Element).Uri);
+            }
+        }
     }
     public class WebViewExRendererDownloadListener : Java.Lang.Object, IDownloadListener
     {

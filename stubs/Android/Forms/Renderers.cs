@@ -1,5 +1,6 @@
 // Stands in for the Xamarin.Forms Android renderer base classes (IVisualElementRenderer, ViewRenderer, WebViewRenderer, ImageRenderer, ElementChangedEventArgs).
 using System;
+using System.ComponentModel;
 using Android.Content;
 
 namespace Xamarin.Forms.Platform.Android
@@ -35,17 +36,21 @@ namespace Xamarin.Forms.Platform.Android
         VisualElement IVisualElementRenderer.Element => Element;
         object IVisualElementRenderer.NativeView => Control;
 
-        /// <summary>Sets the element (null to let it go) and tells OnElementChanged.</summary>
+        /// <summary>Sets the element (null to let it go) and tells OnElementChanged; its property changes go to OnElementPropertyChanged.</summary>
         public void SetElement(VisualElement element)
         {
             TView lo_old = Element;
+            if (lo_old != null) lo_old.PropertyChanged -= OnElementPropertyChanged;
             Element = (TView)element;
             OnElementChanged(new ElementChangedEventArgs<TView>(lo_old, Element));
+            if (Element != null) Element.PropertyChanged += OnElementPropertyChanged;
         }
 
         protected void SetNativeControl(TNativeView control) => Control = control;
 
         protected virtual void OnElementChanged(ElementChangedEventArgs<TView> e) { }
+
+        protected virtual void OnElementPropertyChanged(object sender, PropertyChangedEventArgs e) { }
     }
 
     /// <summary>Makes the native web view and passes the Forms WebView's GoBack and GoForward to it.</summary>
