@@ -494,6 +494,7 @@ namespace LanmeVo.Droid
 
         public override ParcelFileDescriptor OpenFile(Android.Net.Uri uri, string mode)
         {
+            parcel = null;
             try
             {
                 var p = System.Environment.GetFolderPath(System.Environment.SpecialFolder.Personal);
