@@ -130,6 +130,7 @@ namespace EnewsServer
                             return new XElement("app_items", (l_sec.items ?? new()).Select(i => cf_el("item", ("name", i.name), ("url", cf_abs(as_base, i.url)))));
                         case "get_app_section_calendar":
                             cl_book l_cal = io_seed.schools.SelectMany(s => s.books).FirstOrDefault(b => b.type == "CALENDAR" && b.section_id == qi("s")) ?? throw new cl_fail("Unknown calendar " + q("s"));
+                            if (l_cal.events == null) return new XElement("calendar", cf_el("item", ("signin", "0"))); // calendar not yet set up on the account
                             return new XElement("calendar", l_cal.events.OrderBy(e => e.days).Select(e => (e, d: id_start.Date.AddDays(e.days))).Select(x => cf_el("item", ("signin", "1"),
                                 ("month_year", x.d.ToString("MMMM yyyy", CultureInfo.InvariantCulture)), ("subject", x.e.subject), ("url", cf_abs(as_base, x.e.url)),
                                 ("event_date", x.d.ToString("ddd d MMM yyyy", CultureInfo.InvariantCulture)), ("event_time", x.e.time))));
