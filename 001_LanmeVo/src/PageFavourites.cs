@@ -25,15 +25,8 @@ namespace LanmeVo
 
         private async void Lv_customers_ItemTapped(object sender, ItemTappedEventArgs e)
         {
-            CustomerModel lo_customer = (CustomerModel)e.Item;
-            foreach (CustomerModel lo_cust in App.AppSettings.cp_customers)
-            {
-                lo_cust.selected = (lo_cust == lo_customer);
-            }
-            cl_globals.cp_csc = lo_customer.code;
-            cl_globals.cp_csn = lo_customer.name;
-            App.AppSettings.cf_save_settings();
-            PageBooks.ib_do_refresh = true;
+            // Stores it again as the current school, which also asks PageBooks to reload.
+            App.AppSettings.cf_add_customer((CustomerModel)e.Item, true);
             await Navigation.PopAsync();
             // As PageAdd does: tablets show the new school's information in the detail pane.
             if (Device.Idiom == TargetIdiom.Tablet || Device.Idiom == TargetIdiom.Desktop)
