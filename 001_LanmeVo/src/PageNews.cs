@@ -40,10 +40,12 @@ namespace LanmeVo
             lv_news.SeparatorColor = cl_globals.cp_c_separator_color;
 
             StackLayout ls_layout = new StackLayout { BackgroundColor = cl_globals.cp_c_list_header };
-            // The books page's logo stays in its own layout; this page shows the same picture.
+            // The books page's logo stays in its own layout; this page shows the same picture, following it as it loads.
             if (ap_logo != null)
             {
-                ls_layout.Children.Add(new Image { Aspect = Aspect.AspectFit, Source = ap_logo.Source, WidthRequest = ap_logo.WidthRequest, HeightRequest = ap_logo.HeightRequest });
+                Image l_logo = new Image { Aspect = Aspect.AspectFit, WidthRequest = ap_logo.WidthRequest, HeightRequest = ap_logo.HeightRequest };
+                l_logo.SetBinding(Image.SourceProperty, new Binding(nameof(Image.Source), BindingMode.OneWay, source: ap_logo));
+                ls_layout.Children.Add(l_logo);
             }
             ls_layout.Children.Add(ai_loading);
             ls_layout.Children.Add(l_title);

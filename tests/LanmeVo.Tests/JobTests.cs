@@ -95,6 +95,7 @@ namespace LanmeVo.Tests
             string s = p.Run("type report123", "tap OK");
             Assert.Contains("[PageNews]", s);
             Assert.Contains("row: Principal's Report - March", s);
+            Assert.Contains("image: stream\n", s); // the school's header, as on the books page
             Assert.Contains("row: Principal's Report\n", p.Do("back")); // the lock is gone
         }
 
