@@ -255,19 +255,28 @@ namespace LanmeVo
                         wp = (PageWebPDF)ap_parent;
                         wp.cf_pdf_download();
                         // Returns after the first cast that works, so the download runs at most
-                        // once.
+                        // once. A download that cannot start is shown, not dropped with the cast.
                         return;
                     }
-                    catch (Exception ee)
+                    catch (InvalidCastException)
                     { }
+                    catch (Exception ee)
+                    {
+                        cl_globals.cp_main_page.DisplayAlert(cl_globals.cp_app_name, ee.Message, "ok");
+                        return;
+                    }
                     try
                     {
                         w = (PageWeb)ap_parent;
                         w.cf_pdf_download();
                         return;
                     }
-                    catch (Exception ee)
+                    catch (InvalidCastException)
                     { }
+                    catch (Exception ee)
+                    {
+                        cl_globals.cp_main_page.DisplayAlert(cl_globals.cp_app_name, ee.Message, "ok");
+                    }
                 }, ToolbarItemOrder.Default, 0));
             }
             foreach (ToolbarItem lo_tbi in ali_tbi)

@@ -107,8 +107,14 @@ namespace LanmeVo
                 lv_search.IsVisible = true;
                 try
                 {
-                    // A cl_exception is swallowed, so the previous results stay visible.
+                    // A cl_exception is swallowed, so the previous results stay visible. A reply
+                    // for text that has since changed is dropped, so a slower older search cannot
+                    // overwrite the current one.
                     lo_customers = await lo_db.cf_get_customers(as_search);
+                    if (as_search != (e_search.Text ?? ""))
+                    {
+                        return;
+                    }
                     lv_search.ItemsSource = lo_customers.Items;
                     lv_search.ItemTemplate = new DataTemplate(typeof(PageAddCell));
                     lv_search.ItemTemplate.SetBinding(TextCell.TextProperty, "name");
@@ -199,7 +205,10 @@ namespace LanmeVo
                 }
                 catch (cl_exception ee)
                 {
-                    
+                    // The service could not be reached: undone and shown as for an error reply.
+                    am_new_customer.push_initiated = "N";
+                    App.AppSettings.cf_add_customer(am_new_customer, false);
+                    await cl_globals.cp_main_page.DisplayAlert(cl_globals.cp_app_name, ee.Message, "ok");
                 }
             }
             else

@@ -105,22 +105,22 @@ namespace LanmeVo
                 lo_data.cp_cache = false;
             }
 
-            // If cl_exception is thrown, lo_calendar keeps the empty calendar created above, and
-            // the checks below decide which notice appears.
+            // If cl_exception is thrown, the failure is shown, lo_calendar keeps the empty calendar
+            // created above, and the checks below decide which notice appears.
             try
             {
                 lo_calendar = await lo_data.cf_get_app_section_calendar(ii_calendar_section_id);
             }
-            catch (cl_exception)
+            catch (cl_exception le)
             {
-
+                _ = cl_globals.cp_main_page.DisplayAlert(cl_globals.cp_app_name, le.Message, "ok");
             }
 
             if (lo_calendar != null && lo_calendar.Items != null)
             {
                 // Only the first item's signin flag is checked. "0" means the feature is not set
-                // up on the account. An empty Items list also lands in the else branch, so it
-                // shows the not-configured notice rather than the no-events one.
+                // up on the account. An empty Items list also lands in the else branch, where it
+                // shows the no-events notice.
                 if ((lo_calendar.Items.Count() > 0) && (lo_calendar.Items[0].signin != "0"))
                 {
                     string ls_cur_month_year = "";
@@ -161,8 +161,8 @@ namespace LanmeVo
                 }
                 else
                 {
-                    l_nosignin.IsVisible = true;
-                    l_noevents.IsVisible = false;
+                    l_nosignin.IsVisible = lo_calendar.Items.Count() > 0;
+                    l_noevents.IsVisible = lo_calendar.Items.Count() == 0;
                     sl_error.IsVisible = true;
                 }
             }

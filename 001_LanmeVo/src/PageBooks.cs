@@ -282,10 +282,9 @@ namespace LanmeVo
 
         protected override void OnSizeAllocated(double width, double height)
         {
-            // Width is read before base.OnSizeAllocated, so it is the previous allocation; on
-            // first layout it may still be unset. The logo is capped at 420 wide with a 4:1 ratio.
-            // For example, a width of 600 gives 420 by 105, and a width of 360 gives 360 by 90.
-            double d_width = base.Width;
+            // The logo follows the new width, capped at 420 wide with a 4:1 ratio. For example, a
+            // width of 600 gives 420 by 105, and a width of 360 gives 360 by 90.
+            double d_width = width;
             base.OnSizeAllocated(width, height);
 
             if (d_width > 420)
@@ -411,8 +410,7 @@ namespace LanmeVo
                     }
                 }
 
-                // This reads l_books.Items even when l_books came back null from the fetch.
-                if (l_books.Items != null)
+                if (l_books != null && l_books.Items != null)
                 {
                     //filter all address_books_ids = -37
                     booksBook_ex l_settings = l_books.Items.Where(p => p.cp_address_books_id == -37).FirstOrDefault();
@@ -443,7 +441,7 @@ namespace LanmeVo
 
                     if (l_custom != null)
                     {
-                        booksBook_ex l_pushed_book = l_books.Items.Where(s => s.address_book == cl_globals.cp_pushed_ab).FirstOrDefault();
+                        booksBook_ex l_pushed_book = l_books?.Items?.Where(s => s.address_book == cl_globals.cp_pushed_ab).FirstOrDefault();
 
                         if (l_pushed_book != null)
                         {
@@ -547,7 +545,7 @@ namespace LanmeVo
 
         /// <summary>
         /// async void, so callers cannot await it. The logo shows blank.png until the header image
-        /// arrives. An exception from HttpClient here is not caught.
+        /// arrives.
         /// </summary>
         public async void cf_reload_info(bool ab_use_cache)
         {
@@ -574,14 +572,28 @@ namespace LanmeVo
                 Uri.TryCreate(l_client_details.header, UriKind.Absolute, out resourceUri);
 
                 // The header image is first requested from the app's own endpoint for the current
-                // dark or light mode. If that returns no bytes, the header url from the client
-                // details is used instead.
+                // dark or light mode. If that returns no bytes or fails, the header url from the
+                // client details is used instead.
                 string url = cl_globals.cp_url_f + "c=" + cl_globals.cp_csc + "&f=header&a="+ cl_globals.cp_app_group + "&mode=" + App.AppSettings.cp_dark_light;
-                var httpClient = new HttpClient();
-                var response = await httpClient.GetByteArrayAsync(url);
-                if (response.Length == 0)
+                using var httpClient = new HttpClient();
+                byte[] response;
+                try
                 {
-                    response = await httpClient.GetByteArrayAsync(resourceUri);
+                    response = await httpClient.GetByteArrayAsync(url);
+                }
+                catch (HttpRequestException)
+                {
+                    response = new byte[0];
+                }
+                if (response.Length == 0 && resourceUri != null)
+                {
+                    try
+                    {
+                        response = await httpClient.GetByteArrayAsync(resourceUri);
+                    }
+                    catch (HttpRequestException)
+                    {
+                    }
                 }
                 // The byte array is captured, and each time the image needs the stream a new
                 // MemoryStream is made from it.

@@ -569,7 +569,7 @@ namespace LanmeVo
                                     "&mode=" +
                                     App.AppSettings.cp_dark_light;
 
-                    var httpClient = new System.Net.Http.HttpClient();
+                    using var httpClient = new System.Net.Http.HttpClient();
                     var response = await httpClient.GetByteArrayAsync(ls_url);
 
                     // An empty response falls back to the bundled logo.

@@ -351,7 +351,7 @@ namespace LanmeVo
 
                 var p = DependencyService.Get<Icl_pdf>(DependencyFetchTarget.GlobalInstance);
 
-                p.cf_open_pdf(is_url_pdf, null, this);
+                p.cf_open_pdf(is_url, null, this);
 
             }
 	    }

@@ -36,7 +36,7 @@ namespace LanmeVo
         static string is_urle = "https://enews-host.example/ws/1.0/viewemail.aspx?key=YOUR_API_KEY&";
         static string is_urlf = "https://enews-host.example/ws/1.0/viewfile.aspx?key=YOUR_API_KEY&";
         static string is_urlp = "https://enews-host.example/ws/1.0/pdfjs/web/viewer.html?file=";
-        static string is_urlp2 = "http://enews-host.example/ws/1.0/image/pdf?url=";
+        static string is_urlp2 = "https://enews-host.example/ws/1.0/image/pdf?url=";
 
         static string is_csn = ""; //heartbeat for tablet when last contacted owsi and ownd.
 		static string is_csi = "";

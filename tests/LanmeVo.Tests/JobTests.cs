@@ -36,7 +36,10 @@ namespace LanmeVo.Tests
             Assert.Contains("row: Weekly Newsletter", s);
             Assert.Equal("Y", p.Push("GHPS", "Sports News"));
             Assert.Contains("row: Weekly Newsletter", p.Launch()); // stored: the next start shows it
-            Assert.Contains("list:\n  row: Greenhill Primary School\n", p.Do("tap Favourites"));
+            p.Run("tap Add", "type 3051");
+            p.Restart(true); // the service cannot be reached: the choice is not kept, and the page says why
+            Assert.Contains("alert: LanmeVo | Connection refused", p.Do("tap Lakeside Primary School"));
+            Assert.EndsWith("list:\n  row: Greenhill Primary School\n", p.Run("back", "back", "tap Favourites"));
         }
 
         [Fact]
@@ -190,6 +193,9 @@ namespace LanmeVo.Tests
             p.Do("token"); // a new token updates push device 1 rather than adding another
             Assert.Equal("Unknown push device id 2", p.Service("a=set_settings_by_customer&c=LKPS&t=N&pdid=2").Value);
             Assert.Equal("0", p.Service("a=set_settings_by_customer&c=LKPS&t=N&pdid=1").Value);
+            p.Do("push GHPS 1102 GHPS-WEEKLY \"New newsletter\" \"Week 5 is out\"");
+            p.Restart(true); // opened while the service cannot be reached: the books page, no crash
+            Assert.StartsWith("page: Greenhill PS [PageBooks]", p.Do("open-notification"));
         }
 
         [Fact]
