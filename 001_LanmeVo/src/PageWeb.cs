@@ -232,11 +232,10 @@ namespace LanmeVo
 		    String ls_modified;
 		    String ls_title_pdf;
 
-		    // Matches these schemes anywhere in the address, not only at the start, and ignores
-		    // case.
-		    if (as_url.IndexOf ("mailto:", StringComparison.OrdinalIgnoreCase) >= 0 ||
-				    as_url.IndexOf ("sms:", StringComparison.OrdinalIgnoreCase) >= 0 ||
-				    as_url.IndexOf ("tel:", StringComparison.OrdinalIgnoreCase) >= 0) {
+		    // Matches these schemes at the start of the address, ignoring case.
+		    if (as_url.StartsWith ("mailto:", StringComparison.OrdinalIgnoreCase) ||
+				    as_url.StartsWith ("sms:", StringComparison.OrdinalIgnoreCase) ||
+				    as_url.StartsWith ("tel:", StringComparison.OrdinalIgnoreCase)) {
                 var p = DependencyService.Get<Icl_actions>(DependencyFetchTarget.GlobalInstance);
                 p.cf_action_url (as_url);
 			    return;

@@ -76,11 +76,17 @@ namespace LanmeVo.Droid
                 io_navigating = e.NewElement.Navigating;
                 e.NewElement.EvaluateJavascript = async (js) =>
                 {
-                    var reset = new ManualResetEvent(false);
+                    using var reset = new ManualResetEvent(false);
                     var response = string.Empty;
                     Device.BeginInvokeOnMainThread(() =>
                     {
-                        Control?.EvaluateJavascript(js, new JavascriptCallback(r =>
+                        // no view: the caller gets an empty answer
+                        if (Control == null)
+                        {
+                            reset.Set();
+                            return;
+                        }
+                        Control.EvaluateJavascript(js, new JavascriptCallback(r =>
                         {
                             response = r;
                             reset.Set();
@@ -157,11 +163,11 @@ namespace LanmeVo.Droid
         {
             string ls_url = request.Url.ToString();
             // v6.240 - mailto/tel links as specified in school-data fields
-            if(ls_url.IndexOf("mailto:", StringComparison.OrdinalIgnoreCase) >= 0) {
+            if(ls_url.StartsWith("mailto:", StringComparison.OrdinalIgnoreCase)) {
                 ls_url = ls_url.ToLower().Replace("mailto:", "");
                 Icl_actions lco_action = Xamarin.Forms.DependencyService.Get<Icl_actions>();
                 lco_action.cf_action_email(ls_url, "", "", true);
-            } else if(ls_url.IndexOf("tel:", StringComparison.OrdinalIgnoreCase) >= 0 || ls_url.IndexOf("sms:", StringComparison.OrdinalIgnoreCase) >= 0) {
+            } else if(ls_url.StartsWith("tel:", StringComparison.OrdinalIgnoreCase) || ls_url.StartsWith("sms:", StringComparison.OrdinalIgnoreCase)) {
                 Icl_actions lco_action = Xamarin.Forms.DependencyService.Get<Icl_actions>();
                 lco_action.cf_action_phone(ls_url, true);
             } else {

@@ -128,7 +128,9 @@ namespace LanmeVo.Droid
         {
             if (requestCode == 2)
             {
-                icl_pdf?.DownloadPDF(data.Data);
+                // a cancelled save answers with no data: nothing to download
+                if (resultCode == Result.Ok)
+                    icl_pdf?.DownloadPDF(data.Data);
                 return;
             }
 
@@ -258,13 +260,13 @@ namespace LanmeVo.Droid
             {
                 webView.EvaluateJavascript = async (js) =>
                 {
-                    ManualResetEvent reset = new ManualResetEvent(false);
+                    using ManualResetEvent reset = new ManualResetEvent(false);
                     string response = string.Empty;
                     Xamarin.Forms.Device.BeginInvokeOnMainThread(() =>
                     {
                         try
                         {
-                            Control?.EvaluateJavascript(js, new JavascriptCallback((r) =>
+                            Control.EvaluateJavascript(js, new JavascriptCallback((r) =>
                             {
                                 response = r;
                                 reset.Set(); //unlock
@@ -272,6 +274,8 @@ namespace LanmeVo.Droid
                         }
                         catch (Exception)
                         {
+                            // no view, or the script could not run: the caller gets an empty answer
+                            reset.Set();
                         }
                     });
 
@@ -319,7 +323,7 @@ namespace LanmeVo.Droid
             var url = request.Url.ToString();
 
             // Mail to links
-            if (url.IndexOf("mailto:", StringComparison.CurrentCultureIgnoreCase) >= 0)
+            if (url.StartsWith("mailto:", StringComparison.CurrentCultureIgnoreCase))
             {
                 url = url.ToLower().Replace("mailto:", "");
                 Icl_actions input_actions = DependencyService.Get<Icl_actions>();
@@ -327,16 +331,24 @@ namespace LanmeVo.Droid
             }
 
             // phone or sms link
-            else if (url.IndexOf("tel:", StringComparison.CurrentCultureIgnoreCase) >= 0
-                || url.IndexOf("sms:", StringComparison.CurrentCultureIgnoreCase) >= 0)
+            else if (url.StartsWith("tel:", StringComparison.CurrentCultureIgnoreCase)
+                || url.StartsWith("sms:", StringComparison.CurrentCultureIgnoreCase))
             {
                 var input_actions = DependencyService.Get<Icl_actions>();
                 input_actions.cf_action_phone(url, true);
             }
 
-            else if (url.IndexOf("intent:", StringComparison.CurrentCultureIgnoreCase) >= 0)
+            else if (url.StartsWith("intent:", StringComparison.CurrentCultureIgnoreCase))
             {
-                Intent intent = Intent.ParseUri(url, IntentUriType.Intent);
+                Intent intent;
+                try
+                {
+                    intent = Intent.ParseUri(url, IntentUriType.Intent);
+                }
+                catch (Java.Net.URISyntaxException)
+                {
+                    return false;
+                }
 
                 if (intent != null)
                 {
@@ -451,8 +463,8 @@ namespace LanmeVo.Droid
 
             Intent contentSelectionIntent = new Intent(Intent.ActionGetContent);
             contentSelectionIntent.AddCategory(Intent.CategoryOpenable);
-            contentSelectionIntent.SetType("image/*");
-            contentSelectionIntent.PutExtra(Intent.ExtraMimeTypes, new String[] { "application/pdf", "application/msword", "application/vnd.openxmlformats-officedocument.wordprocessingml.document" });
+            contentSelectionIntent.SetType("*/*");
+            contentSelectionIntent.PutExtra(Intent.ExtraMimeTypes, new String[] { "image/*", "application/pdf", "application/msword", "application/vnd.openxmlformats-officedocument.wordprocessingml.document" });
 
             Intent[] intentArray = new Intent[0];
 
@@ -470,9 +482,13 @@ namespace LanmeVo.Droid
 
         public override void OnPermissionRequest(PermissionRequest request)
         {
-            mContext.RunOnUiThread(() =>
+            // the person decides whether the page's origin may use what it asks for
+            mContext.RunOnUiThread(async () =>
             {
-                request.Grant(request.GetResources());
+                if (await cl_globals.cp_main_page.DisplayAlert(cl_globals.cp_app_name, request.Origin + " asks to use " + string.Join(", ", request.GetResources()), "Allow", "Deny"))
+                    request.Grant(request.GetResources());
+                else
+                    request.Deny();
             });
         }
 
@@ -482,7 +498,7 @@ namespace LanmeVo.Droid
         }
     }
 
-    [ContentProvider(new string[] { "com.galdeto.renmelin" }, GrantUriPermissions = true, Enabled = true, Exported = true)]
+    [ContentProvider(new string[] { "com.galdeto.renmelin" }, GrantUriPermissions = true, Enabled = true, Exported = false)]
     public class PDFProvider : ContentProvider
     {
         private ParcelFileDescriptor parcel;
@@ -494,7 +510,7 @@ namespace LanmeVo.Droid
 
         public override ParcelFileDescriptor OpenFile(Android.Net.Uri uri, string mode)
         {
-            parcel = null;
+            ParcelFileDescriptor parcel = null;
             try
             {
                 var p = System.Environment.GetFolderPath(System.Environment.SpecialFolder.Personal);
@@ -504,7 +520,7 @@ namespace LanmeVo.Droid
                 {
                     return null;
                 }
-                parcel = ParcelFileDescriptor.Open(file, ParcelFileMode.ReadWrite);
+                parcel = ParcelFileDescriptor.Open(file, ParcelFileMode.ReadOnly);
             }
             catch (Exception e)
             {

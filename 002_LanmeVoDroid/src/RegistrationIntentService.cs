@@ -35,9 +35,9 @@ namespace LanmeVo.Droid
 
                     Log.Info("RegistrationIntentService", "GCM Registration Token received");
 
-                    // The task is not awaited, so failures inside it are not caught by the
-                    // surrounding try and OnHandleIntent can return first.
-                    Task<int> i = SendRegistrationToAppServer(token);
+                    // Waited for on this worker thread, so failures reach the surrounding try and
+                    // OnHandleIntent returns only after the server has answered.
+                    int i = SendRegistrationToAppServer(token).GetAwaiter().GetResult();
                 }
 
             }

@@ -22,7 +22,8 @@ namespace LanmeVo.Droid {
             laco_email_intent.SetData(Android.Net.Uri.Parse(ls_uri));
             laco_email_intent.PutExtra(Intent.ExtraSubject, as_subject);
             laco_email_intent.PutExtra(Intent.ExtraText, as_body);
-            laco_email_intent.PutExtra(Intent.ExtraHtmlText, ab_html);
+            if (ab_html)
+                laco_email_intent.PutExtra(Intent.ExtraHtmlText, as_body);
 
             PackageManager laco_package_manager = cl_push_droid.cp_context.PackageManager;
             if (laco_email_intent.ResolveActivity(laco_package_manager) != null)
@@ -129,6 +130,7 @@ namespace LanmeVo.Droid {
             int[] l_ints = new int[] { Android.Resource.Attribute.ColorPrimary };
             Android.Content.Res.TypedArray l_array_typedArray = cl_push_droid.cp_context.ObtainStyledAttributes(l_ints);
             int l_color = l_array_typedArray.GetColor(0, 0);
+            l_array_typedArray.Recycle();
 
             Android.Graphics.Color l_and_col = new Android.Graphics.Color(l_color);
             Color l_forms_col = Color.FromRgb(l_and_col.R, l_and_col.G, l_and_col.B);
@@ -142,6 +144,7 @@ namespace LanmeVo.Droid {
             int[] l_ints = new int[] { Android.Resource.Attribute.ColorSecondary };
             Android.Content.Res.TypedArray l_array_typedArray = cl_push_droid.cp_context.ObtainStyledAttributes(l_ints);
             int l_color = l_array_typedArray.GetColor(0, 0);
+            l_array_typedArray.Recycle();
 
             Android.Graphics.Color l_and_col = new Android.Graphics.Color(l_color);
             Color l_forms_col = Color.FromRgb(l_and_col.R, l_and_col.G, l_and_col.B);
@@ -154,6 +157,7 @@ namespace LanmeVo.Droid {
             int[] l_ints = new int[] { Android.Resource.Attribute.ColorAccent };
             Android.Content.Res.TypedArray l_array_typedArray = cl_push_droid.cp_context.ObtainStyledAttributes(l_ints);
             int l_color = l_array_typedArray.GetColor(0, 0);
+            l_array_typedArray.Recycle();
 
             Android.Graphics.Color l_and_col = new Android.Graphics.Color(l_color);
             Color l_forms_col = Color.FromRgb(l_and_col.R, l_and_col.G, l_and_col.B);

@@ -74,6 +74,8 @@ namespace LanmeVo.Droid {
         void WebClient_DownloadProgressChanged(object sender, DownloadProgressChangedEventArgs e)
         {
             // v6.250
+            // without a known total there is no progress to show
+            if(e.TotalBytesToReceive <= 0) return;
             double d_progress = Math.Round((100.0 / e.TotalBytesToReceive * 1.0) * (e.BytesReceived*1.0) ,0);
             int l_progress = (int)d_progress;
             if(ip_source_p != null)
@@ -96,6 +98,7 @@ namespace LanmeVo.Droid {
 
                     Intent intent = new Intent(Intent.ActionView);
                     intent.SetDataAndType(path, "application/pdf");
+                    intent.AddFlags(ActivityFlags.GrantReadUriPermission);
 
                     PackageManager pm = cl_push_droid.cp_context.PackageManager;
                     var activities = pm.QueryIntentActivities(intent, 0);

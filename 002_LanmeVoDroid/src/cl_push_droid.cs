@@ -131,40 +131,44 @@ namespace LanmeVo.Droid {
                 return cl_globals.cp_push_device_id;
             }
             this.ib_in_registration = true;
-            while(cl_globals.cp_app == null) {
-                await Task.Delay(100);
-            }
-
-            Dictionary<string, string> ldict_result;
-            string ls_did, ls_error, ls_ok;
-            int li_did;
-
-            if(token == "") {
-                token = (await FirebaseMessaging.Instance.GetToken()).ToString();
-            }
-            if(cl_globals.cp_push_device_id <= 0) {
-                Log.Debug("Token *******************", "Insert New Token: " + token);
-                ldict_result = await lco_enews_data.cf_ins_device(token, "G");
-            } else {
-                Log.Debug("Token *******************", "Update New Token: " + token);
-                ldict_result = await lco_enews_data.cf_set_device(cl_globals.cp_push_device_id, token, "G");
-                ldict_result.TryGetValue("error", out ls_error);
-                ldict_result.TryGetValue("ws_ok", out ls_ok);
-                if(ls_error != "" && ls_ok == "Y") {
-                    ldict_result = await lco_enews_data.cf_ins_device(token, "G");
+            try {
+                while(cl_globals.cp_app == null) {
+                    await Task.Delay(100);
                 }
+
+                Dictionary<string, string> ldict_result;
+                string ls_did, ls_error, ls_ok;
+                int li_did;
+
+                if(token == "") {
+                    token = (await FirebaseMessaging.Instance.GetToken()).ToString();
+                }
+                if(cl_globals.cp_push_device_id <= 0) {
+                    Log.Debug("Token *******************", "Insert New Token: " + token);
+                    ldict_result = await lco_enews_data.cf_ins_device(token, "G");
+                } else {
+                    Log.Debug("Token *******************", "Update New Token: " + token);
+                    ldict_result = await lco_enews_data.cf_set_device(cl_globals.cp_push_device_id, token, "G");
+                    ldict_result.TryGetValue("error", out ls_error);
+                    ldict_result.TryGetValue("ws_ok", out ls_ok);
+                    if(ls_error != "" && ls_ok == "Y") {
+                        ldict_result = await lco_enews_data.cf_ins_device(token, "G");
+                    }
+                }
+                ldict_result.TryGetValue("did", out ls_did);
+                ldict_result.TryGetValue("error", out ls_error);
+                int.TryParse(ls_did, out li_did);
+                if(ls_error != "") li_did = -1;
+                else if(li_did > 0) {
+                    // v6.232
+                    cl_push_droid lco_push_droid = new cl_push_droid();
+                    lco_push_droid.cf_set_push_initialised(true);
+                }
+                return li_did;
+            } finally {
+                // also after a failed call, so later registrations are not skipped
+                ib_in_registration = false;
             }
-            ldict_result.TryGetValue("did", out ls_did);
-            ldict_result.TryGetValue("error", out ls_error);
-            int.TryParse(ls_did, out li_did);
-            if(ls_error != "") li_did = -1;
-            else if(li_did > 0) {
-                // v6.232
-                cl_push_droid lco_push_droid = new cl_push_droid();
-                lco_push_droid.cf_set_push_initialised(true);
-            }
-            ib_in_registration = false;
-            return li_did;
         }
     }
 }

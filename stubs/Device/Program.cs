@@ -28,9 +28,10 @@ namespace LanmeVo.Device
                     case "--api": Phone.SdkInt = int.Parse(args[++i]); break;
                     case "--night": Phone.Night = true; break;
                     case "--no-play-services": Phone.PlayServices = false; break;
+                    case "--picker-cancels": Phone.PickerCancels = true; break;
                     case "--storage": ls_storage = args[++i]; break;
                     default:
-                        Console.Error.WriteLine("usage: Device --server URL [--tablet] [--api N] [--night] [--no-play-services] [--storage DIR]");
+                        Console.Error.WriteLine("usage: Device --server URL [--tablet] [--api N] [--night] [--no-play-services] [--picker-cancels] [--storage DIR]");
                         return 2;
                 }
             }

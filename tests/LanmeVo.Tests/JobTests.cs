@@ -177,6 +177,9 @@ namespace LanmeVo.Tests
             s = p.Run("tap Enrolment Guide", "tap Open");
             Assert.Contains("started: VIEW content://com.galdeto.renmelin/LanmeVo.pdf application/pdf (opened, " + lb_pdf.Length + " bytes)", s);
             Assert.Equal(lb_pdf, File.ReadAllBytes(Path.Combine(p.Storage, "Documents", "LanmeVo.pdf")));
+
+            p.Launch("--picker-cancels"); // the person cancels where to save: nothing is downloaded, no crash
+            Assert.Matches(@"started: CREATE_DOCUMENT application/pdf TITLE=LanmeVo\.pdf [^\n]*-> cancelled\n", p.Run("tap Enrolment Guide", "tap Download"));
         }
 
         [Fact]

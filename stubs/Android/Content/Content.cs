@@ -51,7 +51,7 @@ namespace Android.Content
     }
 
     [Flags]
-    public enum ActivityFlags { ClearTop = 0x4000000 }
+    public enum ActivityFlags { GrantReadUriPermission = 0x1, ClearTop = 0x4000000 }
 
     public enum IntentUriType { Intent = 1 }
 
@@ -103,6 +103,7 @@ namespace Android.Content
             var lo = new Intent(ActionView);
             int li = uri.IndexOf("#Intent;");
             string ls_rest = (li >= 0 ? uri.Substring(0, li) : uri).Substring(uri.StartsWith("intent:") ? 7 : 0), ls_scheme = null;
+            if (li >= 0 && !uri.Substring(li).Split(';').Contains("end")) throw new Java.Net.URISyntaxException("uri end not found: " + uri);
             foreach (string p in li >= 0 ? uri.Substring(li + 8).Split(';') : new string[0])
             {
                 if (p == "end") break;

@@ -24,5 +24,6 @@ namespace Android.Content.Res
 
         /// <summary>The colour at index (a #RRGGBB or #AARRGGBB value), or defValue when the theme has none.</summary>
         public int GetColor(int index, int defValue) => im_values[index] == null ? defValue : Android.Graphics.Color.ParseColor(im_values[index]).ToArgb();
+        public void Recycle() { }
     }
 }

@@ -1,4 +1,4 @@
-// Stands in for java.lang.Object (the base of Android's classes; a value it wraps is its ToString) and java.io (File, IOException).
+// Stands in for java.lang.Object (the base of Android's classes; a value it wraps is its ToString), java.io (File, IOException) and java.net (URISyntaxException).
 using System;
 
 namespace Java.Lang
@@ -26,5 +26,13 @@ namespace Java.IO
     public class IOException : Exception
     {
         public IOException(string message) : base(message) { }
+    }
+}
+
+namespace Java.Net
+{
+    public class URISyntaxException : Exception
+    {
+        public URISyntaxException(string message) : base(message) { }
     }
 }

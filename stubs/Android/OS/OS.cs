@@ -18,7 +18,7 @@ namespace Android.OS
     }
 
     [Flags]
-    public enum ParcelFileMode { ReadWrite = 0x30000000 }
+    public enum ParcelFileMode { ReadOnly = 0x10000000, ReadWrite = 0x30000000 }
 
     /// <summary>An open file handed from a ContentProvider to the app that reads it.</summary>
     public class ParcelFileDescriptor : Java.Lang.Object
@@ -26,7 +26,7 @@ namespace Android.OS
         internal Stream io_stream;
 
         public static ParcelFileDescriptor Open(Java.IO.File file, ParcelFileMode mode)
-            => new ParcelFileDescriptor { io_stream = new FileStream(file.is_path, FileMode.Open, FileAccess.ReadWrite) };
+            => new ParcelFileDescriptor { io_stream = new FileStream(file.is_path, FileMode.Open, mode == ParcelFileMode.ReadOnly ? FileAccess.Read : FileAccess.ReadWrite) };
     }
 
     [Flags]

@@ -16,6 +16,7 @@ namespace Android.StandIn
         public static int SdkInt = 34;               // Build.VERSION.SdkInt
         public static bool Night;                    // Configuration.UiMode night flag
         public static bool PlayServices = true;      // GoogleApiAvailability answers Success or not
+        public static bool PickerCancels;            // the person cancels the document picker instead of saving
         public static string Storage;                // the phone's storage folder (HOME: Personal, MyDocuments; the document picker's Download/)
         public static string AppDir = AppContext.BaseDirectory; // where the head's AndroidManifest.xml, Resources/, Assets/ are
         public static Action<Action> Post = a => a(); // runs on the main thread
@@ -149,6 +150,12 @@ namespace Android.StandIn
             string ls_line = intent.cf_line();
             if (intent.Action == Intent.ActionCreateDocument && from is Activity lo_activity)
             {
+                if (PickerCancels)
+                {
+                    Started.Add(ls_line + " -> cancelled");
+                    Post(() => lo_activity.cf_result(ai_request, Result.Canceled, null));
+                    return;
+                }
                 // the picker saves into Download/ under the suggested title, as a person choosing "Save" would
                 string ls_dir = Path.Combine(Storage, "Download"), ls_name = intent.GetStringExtra(Intent.ExtraTitle) ?? "document";
                 Directory.CreateDirectory(ls_dir);
@@ -161,7 +168,7 @@ namespace Android.StandIn
                 Post(() => lo_activity.cf_result(ai_request, Result.Ok, lo_data));
                 return;
             }
-            if (intent.Data?.Scheme == "content") ls_line += cf_read_content(intent.Data);
+            if (intent.Data?.Scheme == "content") ls_line += cf_read_content(intent);
             Started.Add(ls_line);
         }
 
@@ -176,10 +183,13 @@ namespace Android.StandIn
         }
 
         /// <summary>The other app reads the content it was given: the app's own ContentProvider opens it.</summary>
-        static string cf_read_content(Net.Uri uri)
+        static string cf_read_content(Intent intent)
         {
+            Net.Uri uri = intent.Data;
             Type lt = AppTypes().FirstOrDefault(t => t.GetCustomAttribute<ContentProviderAttribute>()?.Authorities.Contains(uri.Authority) == true);
             if (lt == null) return " (not opened: no provider)";
+            // a provider that is not exported serves another app only the address the intent grants it
+            if (!lt.GetCustomAttribute<ContentProviderAttribute>().Exported && !intent.ie_flags.HasFlag(ActivityFlags.GrantReadUriPermission)) return " (not opened: no permission)";
             if (io_provider?.GetType() != lt)
             {
                 io_provider = (ContentProvider)Activator.CreateInstance(lt, true);

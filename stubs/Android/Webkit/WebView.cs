@@ -297,7 +297,9 @@ namespace Android.Webkit
 
     public abstract class PermissionRequest : Java.Lang.Object
     {
+        public abstract Android.Net.Uri Origin { get; }
         public abstract string[] GetResources();
         public abstract void Grant(string[] resources);
+        public abstract void Deny();
     }
 }
