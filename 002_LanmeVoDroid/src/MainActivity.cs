@@ -501,8 +501,6 @@ namespace LanmeVo.Droid
     [ContentProvider(new string[] { "com.galdeto.renmelin" }, GrantUriPermissions = true, Enabled = true, Exported = false)]
     public class PDFProvider : ContentProvider
     {
-        private ParcelFileDescriptor parcel;
-
         public override bool OnCreate()
         {
             return true;
