@@ -17,8 +17,9 @@ namespace LanmeVo.Droid
     // v6.250
     public class HybridWebViewRenderer : ViewRenderer<HybridWebView, global::Android.Webkit.WebView>
     {
-        public static Action<string> io_navigated;
-        public static Action<string> io_navigating;
+        // each renderer keeps its own element's handlers, so two views do not share them
+        public Action<string> io_navigated;
+        public Action<string> io_navigating;
         Context _context;
 
         public HybridWebViewRenderer(Context context) : base(context)
@@ -50,7 +51,7 @@ namespace LanmeVo.Droid
                     cookieManager.SetAcceptCookie(true);
                 }
                 // v6.240
-                webView.SetWebViewClient(new HybridWebViewClient());
+                webView.SetWebViewClient(new HybridWebViewClient { mRenderer = this });
                 SetNativeControl(webView);
             }
             if (e.OldElement != null)
@@ -135,6 +136,7 @@ namespace LanmeVo.Droid
     public class HybridWebViewClient : WebViewClient
     {
         public Android.App.Activity mActivity;
+        public HybridWebViewRenderer mRenderer;
 
         public HybridWebViewClient()
         {
@@ -150,13 +152,13 @@ namespace LanmeVo.Droid
         {
             base.OnPageStarted(view, url, favicon);
             // v6.232
-            HybridWebViewRenderer.io_navigating?.Invoke(url);
+            mRenderer?.io_navigating?.Invoke(url);
         }
 
         public override void OnPageFinished(Android.Webkit.WebView view, string url)
         {
             base.OnPageFinished(view, url);
-            HybridWebViewRenderer.io_navigated?.Invoke(url);
+            mRenderer?.io_navigated?.Invoke(url);
         }
 
         public override bool ShouldOverrideUrlLoading(Android.Webkit.WebView view, IWebResourceRequest request)
