@@ -14,7 +14,6 @@ namespace LanmeVo
     {
         AppToolbar itoolbar;
         string is_url;
-        string is_url_pdf;
 	    string is_title;
 	    public Label l_title;
 	    HybridWebView wv_htmlHWV;
@@ -29,7 +28,6 @@ namespace LanmeVo
 
 	    public PageWeb(NewsLetter_ex anews_item,e_mode amode)
 	    {
-		    is_url_pdf = "";
 		    l_title = new Label { Text = "" };
             l_title.TranslationY = 8;
             l_title.IsVisible = false;
