@@ -105,8 +105,8 @@ namespace LanmeVo
                 lo_data.cp_cache = false;
             }
 
-            // If cl_exception is thrown, the failure is shown, lo_calendar keeps the empty calendar
-            // created above, and the checks below decide which notice appears.
+            // If cl_exception is thrown, the failure is shown and no notice appears; otherwise the
+            // checks below decide which notice appears.
             try
             {
                 lo_calendar = await lo_data.cf_get_app_section_calendar(ii_calendar_section_id);
@@ -114,6 +114,7 @@ namespace LanmeVo
             catch (cl_exception le)
             {
                 _ = cl_globals.cp_main_page.DisplayAlert(cl_globals.cp_app_name, le.Message, "ok");
+                lo_calendar = null;
             }
 
             if (lo_calendar != null && lo_calendar.Items != null)
@@ -170,7 +171,7 @@ namespace LanmeVo
             {
                 l_nosignin.IsVisible = false;
                 l_noevents.IsVisible = true;
-                sl_error.IsVisible = true;
+                sl_error.IsVisible = lo_calendar != null;
             }
 
             if (!ab_pull_down)

@@ -97,7 +97,7 @@ namespace LanmeVo.Tests
         }
 
         [Fact]
-        public void PageAppCalendar_GroupsByMonthAndSaysWhenThereAreNoEvents()
+        public void PageAppCalendar_GroupsByMonthAndReportsAFailedFetch()
         {
             using var p = WithGreenhill();
             string s = p.Do("tap School Calendar");
@@ -116,7 +116,8 @@ namespace LanmeVo.Tests
             p.Run("back");
             p.Restart(true); // the service cannot be reached
             s = p.Do("tap School Calendar");
-            Assert.Contains("label: There are no upcoming events.", s);
+            Assert.Contains("alert: LanmeVo | ", s);
+            Assert.DoesNotContain("label: There are no upcoming events.", s);
             Assert.DoesNotContain("row:", s);
         }
 
