@@ -115,7 +115,6 @@ namespace LanmeVo
         protected void cf_set_toolbar(Page ap_parent, ToolbarItemOrder atio)
         {
             List<ToolbarItem> ali_tbi = new List<ToolbarItem>();
-            EnewsData lo_db = new EnewsData();
             string ls_colour = "";
 
             // Black icons use files with a "_b" suffix, e.g. toolbar_home_b.png; iOS always uses
@@ -193,28 +192,28 @@ namespace LanmeVo
             {
                // Starts true, so the web view still goes back when the parent is neither page
                // type.
-               bool z = true;
-                PageWebPDF wp;
-                PageWeb w;
+               bool lb_go_back = true;
+                PageWebPDF lp_pdf;
+                PageWeb lp_web;
                 try
                 {
                     // A failed cast falls into the empty catch, so only the cast matching the
                     // parent type takes effect.
-                    wp = (PageWebPDF)ap_parent;
-                    z = wp.cf_go_back();
+                    lp_pdf = (PageWebPDF)ap_parent;
+                    lb_go_back = lp_pdf.cf_go_back();
                 }
                 catch (Exception ee)
                 { }
                 try
                 {
-                    w = (PageWeb)ap_parent;
-                    z = w.cf_go_back();
+                    lp_web = (PageWeb)ap_parent;
+                    lb_go_back = lp_web.cf_go_back();
                 }
                 catch (Exception ee)
                 { }
 
                 // The page's cf_go_back result decides whether the web view itself steps back.
-                if (z)
+                if (lb_go_back)
                 {
                     if (iwv_web_hwv != null)
                     {
@@ -248,12 +247,12 @@ namespace LanmeVo
                 }
                 ali_tbi.Add(new ToolbarItem(ls_btn_text, cl_globals.cp_image_prefix + "toolbar_share" + ls_colour + ".png", () =>
                 {
-                    PageWebPDF wp;
-                    PageWeb w;
+                    PageWebPDF lp_pdf;
+                    PageWeb lp_web;
                     try
                     {
-                        wp = (PageWebPDF)ap_parent;
-                        wp.cf_pdf_download();
+                        lp_pdf = (PageWebPDF)ap_parent;
+                        lp_pdf.cf_pdf_download();
                         // Returns after the first cast that works, so the download runs at most
                         // once. A download that cannot start is shown, not dropped with the cast.
                         return;
@@ -267,8 +266,8 @@ namespace LanmeVo
                     }
                     try
                     {
-                        w = (PageWeb)ap_parent;
-                        w.cf_pdf_download();
+                        lp_web = (PageWeb)ap_parent;
+                        lp_web.cf_pdf_download();
                         return;
                     }
                     catch (InvalidCastException)

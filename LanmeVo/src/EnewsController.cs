@@ -10,20 +10,20 @@ namespace LanmeVo
         //******************************************************************
         public async Task<int> cf_show_url(ContentPage acp_page, string as_name, string as_url, bool ab_pdf)
         {
-            NewsLetter_ex lv_e = new NewsLetter_ex();
+            NewsLetter_ex lo_news = new NewsLetter_ex();
             PageWeb lp_pw;
-            PageWebPDF ml_web;
-            lv_e.subject = as_name;
-            lv_e.url = as_url;
+            PageWebPDF lp_pdf;
+            lo_news.subject = as_name;
+            lo_news.url = as_url;
 
             // Case-insensitive match on ".pdf" anywhere after the first character, or ab_pdf
             // forces PDF. For example, "x/a.PDF?v=1" counts as a PDF.
             if ((as_url.ToLower().IndexOf(".pdf") > 0) | ab_pdf)
             {
-                lv_e.attachment = as_url;
-                lv_e.attachment_desc = as_name;
+                lo_news.attachment = as_url;
+                lo_news.attachment_desc = as_name;
                 // On any other platform a PDF link opens nothing.
-                if ((Device.RuntimePlatform == "Android") || (Device.RuntimePlatform == "UWP") || (Device.RuntimePlatform == "iOS") )
+                if ((Device.RuntimePlatform == Device.Android) || (Device.RuntimePlatform == Device.UWP) || (Device.RuntimePlatform == Device.iOS) )
                 {
                     if ((Device.Idiom == TargetIdiom.Tablet) || (Device.Idiom == TargetIdiom.Desktop))
                     {
@@ -34,22 +34,22 @@ namespace LanmeVo
                         {
                             // On iOS the page is wrapped in a NavigationPage so the detail pane
                             // gets a navigation bar.
-                            if (Device.RuntimePlatform == "iOS")
+                            if (Device.RuntimePlatform == Device.iOS)
                             {
-                                ml_web = new PageWebPDF(lv_e, false);
-                                lp_page.Detail = new NavigationPage(ml_web);
+                                lp_pdf = new PageWebPDF(lo_news, false);
+                                lp_page.Detail = new NavigationPage(lp_pdf);
                             }
                             else
                             {
-                                ml_web = new PageWebPDF(lv_e, false);
-                                lp_page.Detail = ml_web;
+                                lp_pdf = new PageWebPDF(lo_news, false);
+                                lp_page.Detail = lp_pdf;
                             }
                         }
                     }
                     else
                     {
-                        ml_web = new PageWebPDF(lv_e, false);
-                        await acp_page.Navigation.PushAsync(ml_web);
+                        lp_pdf = new PageWebPDF(lo_news, false);
+                        await acp_page.Navigation.PushAsync(lp_pdf);
                     }
                 }
             }
@@ -73,17 +73,17 @@ namespace LanmeVo
                     as_url = as_url + "src=" + cl_globals.cp_source + "&did=" + ls_id;
                     // The tagged URL replaces the original, so the page loads the version with the
                     // tags.
-                    lv_e.url = as_url; 
+                    lo_news.url = as_url; 
                     
                 }
-                lp_pw = new PageWeb(lv_e, PageWeb.e_mode.direct);
+                lp_pw = new PageWeb(lo_news, PageWeb.e_mode.direct);
                 // Unlike the PDF branch, this path has no platform check.
                 if ((Device.Idiom == TargetIdiom.Tablet) || (Device.Idiom == TargetIdiom.Desktop))
                 {
                     PageMD lp_page = cl_globals.cp_md_page;
                     if (lp_page != null)
                     {
-                        if (Device.RuntimePlatform == "iOS")
+                        if (Device.RuntimePlatform == Device.iOS)
                         {
                             lp_page.Detail = new NavigationPage(lp_pw);
                         }

@@ -24,20 +24,20 @@ namespace LanmeVo
         /// </summary>
         public bool cp_cache { get; set; } = true;
 
-        public Task<customers> cf_get_customers(string as_search) { return cf_get<customers>("get_customers", "&s=" + cf_e(as_search)); }
+        public Task<customers> cf_get_customers(string as_search) { return cf_get<customers>("get_customers", "&s=" + cf_escape(as_search)); }
         /// <summary>
         /// The schools linked to the old device id in cl_globals.cp_old_preferences_found.
         /// </summary>
-        public Task<customers> cf_get_customers_by_device(int ai_records) { return cf_get<customers>("get_customers_by_device", "&odid=" + cf_e(cl_globals.cp_old_preferences_found) + "&n=" + ai_records); }
+        public Task<customers> cf_get_customers_by_device(int ai_records) { return cf_get<customers>("get_customers_by_device", "&odid=" + cf_escape(cl_globals.cp_old_preferences_found) + "&n=" + ai_records); }
         /// <summary>
         /// Registers the push device for the school's publications: "0", "-37" (the school has a
         /// password) or an error text.
         /// </summary>
-        public Task<string> cf_set_settings_by_customer(CustomerModel am_customer, string as_token_identifier) { return cf_result(cf_url("set_settings_by_customer", "&t=" + cf_e(as_token_identifier), am_customer.code)); }
+        public Task<string> cf_set_settings_by_customer(CustomerModel am_customer, string as_token_identifier) { return cf_result(cf_url("set_settings_by_customer", "&t=" + cf_escape(as_token_identifier), am_customer.code)); }
         /// <summary>
         /// Sends the stored school password; without the right one the reply is only the -37 entry.
         /// </summary>
-        public Task<books> cf_get_books() { return cf_get<books>("get_books", "&pw=" + cf_e(App.AppSettings.cf_get_customer(cl_globals.cp_csc)?.password)); }
+        public Task<books> cf_get_books() { return cf_get<books>("get_books", "&pw=" + cf_escape(App.AppSettings.cf_get_customer(cl_globals.cp_csc)?.password)); }
         public Task<calendar> cf_get_app_section_calendar(int ai_section_id) { return cf_get<calendar>("get_app_section_calendar", "&s=" + ai_section_id); }
         public Task<client_details> cf_get_customer_details() { return cf_get<client_details>("get_customer_details", ""); }
         public Task<summaries> cf_get_summary() { return cf_get<summaries>("get_summary", ""); }
@@ -51,7 +51,7 @@ namespace LanmeVo
             int li_count;
             try
             {
-                int.TryParse(await cf_result(cf_url("get_unread", "&id=" + cf_e(as_id) + "&t=" + cf_e(as_type), null, as_source)), out li_count);
+                int.TryParse(await cf_result(cf_url("get_unread", "&id=" + cf_escape(as_id) + "&t=" + cf_escape(as_type), null, as_source)), out li_count);
             }
             catch (cl_exception)
             {
@@ -68,9 +68,9 @@ namespace LanmeVo
         /// <summary>
         /// "Y" or "N"; as_pid is the password id, as_type "CUST" (school) or "AB" (publication).
         /// </summary>
-        public Task<string> cf_check_password(string as_pid, string as_password, string as_type) { return cf_result(cf_url("check_password", "&pid=" + cf_e(as_pid) + "&pw=" + cf_e(as_password) + "&t=" + cf_e(as_type))); }
-        public Task<Dictionary<string, string>> cf_ins_device(string as_token, string as_source) { return cf_device("cf_ins_device", cf_url("ins_device", "&token=" + cf_e(as_token), null, as_source)); }
-        public Task<Dictionary<string, string>> cf_set_device(int ai_push_device_id, string as_token, string as_source) { return cf_device("cf_set_device", cf_url("set_device", "&id=" + ai_push_device_id + "&token=" + cf_e(as_token), null, as_source)); }
+        public Task<string> cf_check_password(string as_pid, string as_password, string as_type) { return cf_result(cf_url("check_password", "&pid=" + cf_escape(as_pid) + "&pw=" + cf_escape(as_password) + "&t=" + cf_escape(as_type))); }
+        public Task<Dictionary<string, string>> cf_ins_device(string as_token, string as_source) { return cf_device("cf_ins_device", cf_url("ins_device", "&token=" + cf_escape(as_token), null, as_source)); }
+        public Task<Dictionary<string, string>> cf_set_device(int ai_push_device_id, string as_token, string as_source) { return cf_device("cf_set_device", cf_url("set_device", "&id=" + ai_push_device_id + "&token=" + cf_escape(as_token), null, as_source)); }
 
         /// <summary>
         /// Shows the error the method last recorded (a service that could not be reached) and clears
@@ -92,7 +92,7 @@ namespace LanmeVo
         /// <summary>
         /// Newest first; a protected publication with a wrong password throws cl_exception.
         /// </summary>
-        public Task<newsletters> cf_get_newsletters(int ai_address_books_id, string as_password) { return cf_get<newsletters>("get_newsletters", "&ab=" + ai_address_books_id + "&pw=" + cf_e(as_password)); }
+        public Task<newsletters> cf_get_newsletters(int ai_address_books_id, string as_password) { return cf_get<newsletters>("get_newsletters", "&ab=" + ai_address_books_id + "&pw=" + cf_escape(as_password)); }
         public Task<app_items> cf_get_app_section_items(int ai_app_sections_id) { return cf_get<app_items>("get_app_section_items", "&s=" + ai_app_sections_id); }
         /// <summary>
         /// Always asks the service, so a change just saved is seen.
@@ -108,12 +108,12 @@ namespace LanmeVo
         /// </summary>
         public Task<string> cf_reset_unread(string as_customer_code) { return cf_result_text(cf_url("reset_unread", "", as_customer_code)); }
 
-        static string cf_e(string as_value) { return Uri.EscapeDataString(as_value ?? ""); }
+        static string cf_escape(string as_value) { return Uri.EscapeDataString(as_value ?? ""); }
 
         static string cf_url(string as_action, string as_params, string as_code = null, string as_source = null)
         {
-            return cl_globals.cp_url_a + "a=" + as_action + "&c=" + cf_e(as_code ?? cl_globals.cp_csc) + "&did=" + cf_e(cl_globals.cp_device_id) +
-                "&pdid=" + cl_globals.cp_push_device_id + "&src=" + cf_e(as_source ?? cl_globals.cp_source) + as_params;
+            return cl_globals.cp_url_a + "a=" + as_action + "&c=" + cf_escape(as_code ?? cl_globals.cp_csc) + "&did=" + cf_escape(cl_globals.cp_device_id) +
+                "&pdid=" + cl_globals.cp_push_device_id + "&src=" + cf_escape(as_source ?? cl_globals.cp_source) + as_params;
         }
 
         async Task<T> cf_get<T>(string as_action, string as_params)

@@ -83,10 +83,7 @@ namespace LanmeVo
 
         void Search_TextChanged(object sender, TextChangedEventArgs e)
         {
-            var lo_old = e.OldTextValue;
-            var lo_new = e.NewTextValue;
-
-            cf_search(lo_new, false);
+            cf_search(e.NewTextValue, false);
         }
 
         protected async void cf_search(string as_search, bool ab_retrieve_all)

@@ -23,11 +23,11 @@ namespace LanmeVo
         private int ii_calendar_section_id;
         private static ObservableCollection<CalendarModel> im_calendar_grouped;
 
-        public PageAppCalendar(int ai_app_sections_id, string as_name)
+        public PageAppCalendar(int ai_section_id, string as_name)
         {
             (new AppToolbar()).cf_set_toolbar(this, false);
 
-            ii_calendar_section_id = ai_app_sections_id;
+            ii_calendar_section_id = ai_section_id;
 
             GUIHelper guiHelper = new GUIHelper();
             l_title = guiHelper.cf_get_header();
@@ -53,7 +53,7 @@ namespace LanmeVo
             };
 
             lv_calendar.ItemTapped += Lv_calendar_ItemTapped;
-            lv_calendar.Refreshing += Lv_items_Refreshing;
+            lv_calendar.Refreshing += Lv_calendar_Refreshing;
             im_calendar_grouped = new ObservableCollection<CalendarModel>();
             lv_calendar.ItemsSource = im_calendar_grouped;
             lv_calendar.IsGroupingEnabled = true;
@@ -68,7 +68,7 @@ namespace LanmeVo
             base.OnAppearing();
         }
 
-        void Lv_items_Refreshing(object sender, EventArgs e)
+        void Lv_calendar_Refreshing(object sender, EventArgs e)
         {
             // A pull-down refresh always bypasses the cache.
             cf_reload_list(false, true);
@@ -77,15 +77,15 @@ namespace LanmeVo
         private async void Lv_calendar_ItemTapped(object sender, ItemTappedEventArgs e)
         {
             // The cast assumes every tapped row is a calendarItem, and throws otherwise.
-            calendarItem lr = (calendarItem)e.Item;
-            await (new EnewsController()).cf_show_url(this, lr.subject, lr.url, false); 
+            calendarItem lo_item = (calendarItem)e.Item;
+            await (new EnewsController()).cf_show_url(this, lo_item.subject, lo_item.url, false); 
         }
 
         public async void cf_reload_list(bool ab_use_cache, bool ab_pull_down)
         {
             EnewsData lo_data = new EnewsData();
             calendar lo_calendar = new calendar();
-            CalendarModel lo_cal_guroup = new CalendarModel();
+            CalendarModel lo_cal_group = new CalendarModel();
 
             // Any notice from an earlier load is hidden before the new result decides which one to
             // show.
@@ -141,18 +141,18 @@ namespace LanmeVo
                             // no finished group yet, so nothing is added.
                             if (i > 0)
                             {
-                                im_calendar_grouped.Add(lo_cal_guroup);
+                                im_calendar_grouped.Add(lo_cal_group);
                             }
-                            lo_cal_guroup = new CalendarModel();
-                            lo_cal_guroup.calendar = new List<CalendarItem_ex>();
-                            lo_cal_guroup.date = lo_calendar.Items[i].month_year;
+                            lo_cal_group = new CalendarModel();
+                            lo_cal_group.calendar = new List<CalendarItem_ex>();
+                            lo_cal_group.date = lo_calendar.Items[i].month_year;
                         }
-                        lo_cal_guroup.Add(lo_calendar.Items[i]);
+                        lo_cal_group.Add(lo_calendar.Items[i]);
                         ls_cur_month_year = lo_calendar.Items[i].month_year;
                     }
                     // The last group has no following month to trigger its add, so it is added
                     // after the loop.
-                    im_calendar_grouped.Add(lo_cal_guroup);
+                    im_calendar_grouped.Add(lo_cal_group);
                     // The list stays bound to the old collection until this assignment.
                     lv_calendar.ItemsSource = im_calendar_grouped;
                     lv_calendar.IsGroupingEnabled = true;

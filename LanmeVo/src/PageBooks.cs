@@ -85,20 +85,20 @@ namespace LanmeVo
             };
             this.layout_nocust.Children.Add(this.l_nocust);
             this.lv_books.SeparatorColor = cl_globals.cp_c_separator_color;
-            StackLayout l = new StackLayout();
-            l.BackgroundColor = cl_globals.cp_c_list_header;
-            l.Children.Add(this.layout_signup);
-            l.Children.Add(this.layout_nocust);
-            l.Children.Add(this.ai_loading);
-            l.Children.Add(PageBooks.img_logo);
-            l.Children.Add(this.lv_books);
-            this.Content = l;
-            this.lv_books.ItemTapped += new EventHandler<ItemTappedEventArgs>(this.Lv_books_ItemTapped);
-            this.lv_books.Refreshing += new EventHandler(this.Lv_books_Refreshing);
+            StackLayout l_layout = new StackLayout();
+            l_layout.BackgroundColor = cl_globals.cp_c_list_header;
+            l_layout.Children.Add(this.layout_signup);
+            l_layout.Children.Add(this.layout_nocust);
+            l_layout.Children.Add(this.ai_loading);
+            l_layout.Children.Add(PageBooks.img_logo);
+            l_layout.Children.Add(this.lv_books);
+            this.Content = l_layout;
+            this.lv_books.ItemTapped += this.Lv_books_ItemTapped;
+            this.lv_books.Refreshing += this.Lv_books_Refreshing;
 
             if (Device.Idiom == TargetIdiom.Tablet || Device.Idiom == TargetIdiom.Desktop)
             {
-                if (Device.RuntimePlatform != "iOS")
+                if (Device.RuntimePlatform != Device.iOS)
                 {
                     this.Title = "";
                 }
@@ -261,8 +261,7 @@ namespace LanmeVo
                     }
                     if (!PagePassword.ib_last_password_ok)
                     {
-                        bool b_has_password = false;
-                        b_has_password = !string.IsNullOrWhiteSpace(b_custom.password);
+                        bool b_has_password = !string.IsNullOrWhiteSpace(b_custom.password);
                         PagePassword page_password = new PagePassword(b_app_pwd.cp_password_id, 0, b_has_password, cl_globals.cp_csc, "CUST");
                         await this.Navigation.PushAsync(page_password, false);
                     }
@@ -449,20 +448,20 @@ namespace LanmeVo
                             if (l_password_model.password_ok)
                             {
                                 await this.Navigation.PushAsync(new PageNews(l_pushed_book, null, l_password_model.password));
-                            };
-                        };
+                            }
+                        }
                     }
                     else
                     {
                         // The pushed customer is not saved, so the pushed event id is dropped as
                         // well.
                         cl_globals.cp_pushed_eid = "";
-                    };
+                    }
 
                     cl_globals.cp_pushed_ab = "";
                     cl_globals.cp_pushed_cc = "";
-                };
-            };
+                }
+            }
             this.ai_loading.IsVisible = false;
             // Migrates old device preferences. The customers linked to the old device id are
             // fetched, saved locally, and registered for push. After that the list is reloaded
@@ -504,8 +503,7 @@ namespace LanmeVo
                                 // Only the first migrated customer is passed true as the second
                                 // argument. All customers are saved together once after the loop.
                                 App.AppSettings.cf_add_customer(l_cust_model, i == 0);
-                                string push_done = "Y";
-                                string s_error = await l_enews.cf_set_settings_by_customer(l_cust_model, push_done);
+                                string s_error = await l_enews.cf_set_settings_by_customer(l_cust_model, "Y");
                                 // A result other than "0" or "-37" (the school has a password) is
                                 // an error. The customer is saved again with push_initiated "N"
                                 // and the message is shown.
@@ -530,7 +528,7 @@ namespace LanmeVo
 
                 if (Device.Idiom == TargetIdiom.Tablet || Device.Idiom == TargetIdiom.Desktop)
                 {
-                    if (Device.RuntimePlatform == "iOS")
+                    if (Device.RuntimePlatform == Device.iOS)
                     {
                         cl_globals.cp_md_page.Detail = new NavigationPage(new PageSummary());
                     }
@@ -611,7 +609,7 @@ namespace LanmeVo
             }
             if (Device.Idiom == TargetIdiom.Tablet || Device.Idiom == TargetIdiom.Desktop)
             {
-                if (Device.RuntimePlatform != "iOS")
+                if (Device.RuntimePlatform != Device.iOS)
                 {
                     this.Title = "";
                 }

@@ -23,17 +23,17 @@ namespace LanmeVo
         private booksBook_ex io_book;
         private string is_password;
 
-        public PageNews(booksBook_ex ab_book, Image ap_logo, string as_password)
+        public PageNews(booksBook_ex ap_book, Image ap_logo, string as_password)
         {
             (new AppToolbar()).cf_set_toolbar(this, false);
-            io_book = ab_book;
+            io_book = ap_book;
             is_password = as_password;
 
             int li_eid;
             is_push_email_id = int.TryParse(cl_globals.cp_pushed_eid, out li_eid) ? (object)li_eid : "";
 
             l_title = new GUIHelper().cf_get_header();
-            l_title.Text = ab_book.address_book_desc;
+            l_title.Text = ap_book.address_book_desc;
             l_title.TranslationY = 2;
 
             sl_notice = new StackLayout { IsVisible = false, Padding = new Thickness(8, 32, 8, 0), Children = { l_notice } };

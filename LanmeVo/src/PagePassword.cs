@@ -21,16 +21,16 @@ namespace LanmeVo
         public Button b_ok;
 
         private int ii_password_id;
-        private int ii_id;
+        private int ii_address_books_id;
         private string is_customer_code;
         private string is_type;
 
-        public PagePassword(int password_id, int id, bool has_password, string customer_code, string type)
+        public PagePassword(int password_id, int address_books_id, bool has_password, string customer_code, string type)
         {
             ib_password_screen_open = true;
             (new AppToolbar()).cf_set_passwords_toolbar(this);
             ii_password_id = password_id;
-            ii_id = id;
+            ii_address_books_id = address_books_id;
             is_customer_code = customer_code;
             is_type = type;
 
@@ -104,7 +104,7 @@ namespace LanmeVo
             }
             else
             {
-                App.AppSettings.cf_save_password(new PasswordsModel { address_books_id = ii_id, password_id = ii_password_id, password_ok = true, password = ls_password, customer_code = is_customer_code });
+                App.AppSettings.cf_save_password(new PasswordsModel { address_books_id = ii_address_books_id, password_id = ii_password_id, password_ok = true, password = ls_password, customer_code = is_customer_code });
             }
             ib_last_password_ok = true;
             await Navigation.PopAsync();

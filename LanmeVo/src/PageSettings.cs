@@ -235,7 +235,7 @@ namespace LanmeVo
 				Grid layoutGrid = new Grid
 				{
 					HorizontalOptions = LayoutOptions.FillAndExpand,
-					BackgroundColor = (Color)cl_globals.cp_c_list,
+					BackgroundColor = cl_globals.cp_c_list,
 					RowDefinitions = new RowDefinitionCollection
 					{
 						new RowDefinition{ Height = new GridLength(cl_globals.cp_LV_RowHeight, GridUnitType.Star) },
@@ -253,7 +253,7 @@ namespace LanmeVo
 				{
 					HorizontalOptions = LayoutOptions.FillAndExpand,
 					VerticalOptions = LayoutOptions.Center,
-					TextColor = (Color)cl_globals.cp_c_text
+					TextColor = cl_globals.cp_c_text
 				};
 				l_name.SetBinding(Label.TextProperty, "address_book_desc");
 				l_name.LineBreakMode = LineBreakMode.WordWrap;
@@ -268,32 +268,32 @@ namespace LanmeVo
 				l_lock.TranslationX = 0;
 
 				App.AppPush.cf_get_push_initialised();
-				SwitchEx Sw_push = new SwitchEx();
+				SwitchEx sw_push = new SwitchEx();
 				// TwoWay, so a user flip updates cp_selected as well as raising Toggled.
-				Sw_push.SetBinding(SwitchEx.IsToggledProperty, new Binding("cp_selected", BindingMode.TwoWay, new PageSettingsSwitchValueConverter(), null));
-                Sw_push.SetBinding(SwitchEx.IsEnabledProperty, new Binding("cp_enabled", BindingMode.OneWay, new PageSettingsSwitchEnabledConverter(), null));
+				sw_push.SetBinding(SwitchEx.IsToggledProperty, new Binding("cp_selected", BindingMode.TwoWay, new PageSettingsSwitchValueConverter(), null));
+                sw_push.SetBinding(SwitchEx.IsEnabledProperty, new Binding("cp_enabled", BindingMode.OneWay, new PageSettingsSwitchEnabledConverter(), null));
                 // Group and row are carried on the switch so the Toggled handler can locate its
                 // model entry.
-                Sw_push.SetBinding(SwitchEx.ii_group, new Binding("cp_group", BindingMode.OneWay, new PageSettingsGroupRowIDConverter(), null));
-                Sw_push.SetBinding(SwitchEx.ii_row, new Binding("cp_row", BindingMode.OneWay, new PageSettingsGroupRowIDConverter(), null));
-				Sw_push.HorizontalOptions = LayoutOptions.Start;
-                Sw_push.Toggled += Sw_push_Toggled;
+                sw_push.SetBinding(SwitchEx.ii_group, new Binding("cp_group", BindingMode.OneWay, new PageSettingsGroupRowIDConverter(), null));
+                sw_push.SetBinding(SwitchEx.ii_row, new Binding("cp_row", BindingMode.OneWay, new PageSettingsGroupRowIDConverter(), null));
+				sw_push.HorizontalOptions = LayoutOptions.Start;
+                sw_push.Toggled += Sw_push_Toggled;
 				// Vertical nudge applied on UWP only.
-				if (Device.RuntimePlatform == "UWP")
+				if (Device.RuntimePlatform == Device.UWP)
 				{
-					Sw_push.TranslationY = 6;
+					sw_push.TranslationY = 6;
 				}
 
-                Sw_push.TranslationX = -8;
+                sw_push.TranslationX = -8;
 
                 layoutGrid.Children.Add(l_name, 1, 0);
                 layoutGrid.Children.Add(l_lock, 2, 0);
-				layoutGrid.Children.Add(Sw_push, 3, 0);
+				layoutGrid.Children.Add(sw_push, 3, 0);
 
                 Grid buttonGrid = new Grid
                 {
                     HorizontalOptions = LayoutOptions.FillAndExpand,
-                    BackgroundColor = (Color)cl_globals.cp_c_list,
+                    BackgroundColor = cl_globals.cp_c_list,
                     RowDefinitions = new RowDefinitionCollection
                     {
                         new RowDefinition{ Height = new GridLength(8, GridUnitType.Absolute) },
@@ -324,7 +324,7 @@ namespace LanmeVo
                     b_grid_reset.SetBinding(ButtonEx.ii_group, new Binding("cp_group", BindingMode.OneWay, new PageSettingsGroupRowIDConverter(), null));
                     b_grid_reset.SetBinding(ButtonEx.ii_row, new Binding("cp_row", BindingMode.OneWay, new PageSettingsGroupRowIDConverter(), null));
                     b_grid_reset.Clicked += B_reset_Clicked;
-                    b_grid_reset.BorderColor = (Color)actions.cf_get_colour_primary();
+                    b_grid_reset.BorderColor = actions.cf_get_colour_primary();
 
                     buttonGrid.Children.Add(b_grid_reset, 1, 1);
                 }
@@ -332,7 +332,7 @@ namespace LanmeVo
 
                 StackLayout v = new StackLayout
 				{
-					BackgroundColor = (Color)cl_globals.cp_c_list,
+					BackgroundColor = cl_globals.cp_c_list,
 					Orientation = StackOrientation.Vertical,
 					Children = { layoutGrid, buttonGrid }
 				};
@@ -349,11 +349,11 @@ namespace LanmeVo
                 ButtonEx b_reset = (ButtonEx)sender;
                 // The group and row bound on the button pick the settings entry whose
                 // customer_code is reset.
-                SettingsBook_ex cust = PageSettings.im_settings_grouped[b_reset.cp_group][b_reset.cp_row];
-                PageSettings pg = (PageSettings)cl_globals.cp_main_page.Navigation.NavigationStack.Last();
+                SettingsBook_ex lo_book = PageSettings.im_settings_grouped[b_reset.cp_group][b_reset.cp_row];
+                PageSettings lp_settings = (PageSettings)cl_globals.cp_main_page.Navigation.NavigationStack.Last();
                 b_reset.IsEnabled = false;
 
-                await pg.cf_reset_unread(cust.customer_code);
+                await lp_settings.cf_reset_unread(lo_book.customer_code);
 
                 b_reset.IsEnabled = true;
             }
@@ -367,16 +367,16 @@ namespace LanmeVo
                 SwitchEx s = (SwitchEx)sender;
                 if (s.cp_group != -1 && s.cp_row != -1)
                 {
-                    Dictionary<int, bool> temp;
+                    Dictionary<int, bool> lm_manual_rows;
                     bool manual = false;
 
                     // A true entry for this group and row marks a toggle raised by code, not by
                     // the user. It is cleared here, so each entry suppresses exactly one Toggled
                     // event.
-                    PageSettings.id_manual_switch.TryGetValue(s.cp_group, out temp);
-                    if (temp != null)
+                    PageSettings.id_manual_switch.TryGetValue(s.cp_group, out lm_manual_rows);
+                    if (lm_manual_rows != null)
                     {
-                        temp.TryGetValue(s.cp_row, out manual);
+                        lm_manual_rows.TryGetValue(s.cp_row, out manual);
                         if (manual)
                         {
                             PageSettings.id_manual_switch[s.cp_group][s.cp_row] = false;
@@ -392,13 +392,13 @@ namespace LanmeVo
 
                             // Assumes the top of the navigation stack is a PageSettings. Otherwise
                             // the cast throws and the catch below swallows it.
-                            PageSettings cust = (PageSettings)cl_globals.cp_main_page.Navigation.NavigationStack.Last();
+                            PageSettings lp_settings = (PageSettings)cl_globals.cp_main_page.Navigation.NavigationStack.Last();
 
-                            ObservableCollection<SettingsCustomerModel> tmp = cust.cp_m_grouped;
-                            tmp[s.cp_group][s.cp_row].cp_selected = e.Value;
+                            ObservableCollection<SettingsCustomerModel> lm_grouped = lp_settings.cp_m_grouped;
+                            lm_grouped[s.cp_group][s.cp_row].cp_selected = e.Value;
                             // The collection is assigned back so that the cp_m_grouped setter runs
                             // after the row has changed.
-                            cust.cp_m_grouped = tmp;
+                            lp_settings.cp_m_grouped = lm_grouped;
 
                         }
                         catch (Exception)
@@ -424,13 +424,13 @@ namespace LanmeVo
             ButtonEx b_toggle = new ButtonEx { Text = "Off/On", Margin = new Thickness(0, 4, 0, 4) };
             b_toggle.SetBinding(ButtonEx.ii_group, new Binding("cp_group", BindingMode.OneWay, new PageSettingsGroupRowIDConverter(), null));
             b_toggle.SetBinding(ButtonEx.ii_row, new Binding("cp_row", BindingMode.OneWay, new PageSettingsGroupRowIDConverter(), null));
-            b_toggle.BorderColor = (Color)actions.cf_get_colour_primary();
+            b_toggle.BorderColor = actions.cf_get_colour_primary();
             b_toggle.Clicked += B_toggle_Clicked;
 
-            Grid Original = new Grid
+            Grid layoutGrid = new Grid
             {
                 HorizontalOptions = LayoutOptions.FillAndExpand,
-                BackgroundColor = (Color)cl_globals.cp_c_list_header,
+                BackgroundColor = cl_globals.cp_c_list_header,
                 RowDefinitions = new RowDefinitionCollection
                 {
                     new RowDefinition{ Height = new GridLength(cl_globals.cp_LV_RowHeight + 6, GridUnitType.Star) },
@@ -443,15 +443,15 @@ namespace LanmeVo
                     new ColumnDefinition{ Width = new GridLength(15, GridUnitType.Absolute) }
                 }
             };
-            Original.Children.Add(v_header, 1, 0);
+            layoutGrid.Children.Add(v_header, 1, 0);
             // The group toggle button is added only when push is initialised. Otherwise the
             // 90-unit column stays empty.
             if (App.AppPush.cf_get_push_initialised())
             {
-                Original.Children.Add(b_toggle, 2, 0);
+                layoutGrid.Children.Add(b_toggle, 2, 0);
             }
 
-            View = Original;
+            View = layoutGrid;
         }
 
         /// <summary>
@@ -466,7 +466,7 @@ namespace LanmeVo
             bool state_set = true;
             ButtonEx b_toggle = (ButtonEx)sender;
             SettingsCustomerModel cust = PageSettings.im_settings_grouped[b_toggle.cp_group];
-            PageSettings c = (PageSettings)cl_globals.cp_main_page.Navigation.NavigationStack.Last();
+            PageSettings lp_settings = (PageSettings)cl_globals.cp_main_page.Navigation.NavigationStack.Last();
 
             for (int i = 0; i < cust.Count; i++)
             {
@@ -502,12 +502,12 @@ namespace LanmeVo
                 {
                     // The loop index is the row within the group, so rows are addressed by
                     // position in cust.
-                    c.cf_set_switch(b_toggle.cp_group, i, state_set, false);
+                    lp_settings.cf_set_switch(b_toggle.cp_group, i, state_set, false);
                 }
             }
 
             // Redraws once after the whole group is set, not once per switch.
-            c.cf_redraw();
+            lp_settings.cf_redraw();
         }
     }
         #endregion

@@ -125,8 +125,8 @@ namespace LanmeVo
             // The toolbar colouring is applied only on iOS tablets.
             if (Device.Idiom == TargetIdiom.Tablet && Device.RuntimePlatform == Device.iOS)
             {
-                AppToolbar app_toolbar_color = new AppToolbar();
-                app_toolbar_color.cf_set_toolbar(this, true);
+                AppToolbar lt_toolbar = new AppToolbar();
+                lt_toolbar.cf_set_toolbar(this, true);
             }
 
             l_nocust.Text = l_nocust.Text.Replace("{plural}", cl_globals.cp_title_plural);
@@ -171,7 +171,7 @@ namespace LanmeVo
             grid.RowDefinitions = rowDefinitions;
             grid.ColumnDefinitions = colDefinitions;
 
-            ImageCR img_s = new ImageCR
+            ImageCR img_24 = new ImageCR
             {
                 Tint = cl_globals.cp_c_summary_text,
                 HorizontalOptions = LayoutOptions.Start,
@@ -200,18 +200,18 @@ namespace LanmeVo
             // default set.
             if (cl_globals.cp_summary_icon_colour.Equals("black"))
             {
-                img_s.Source = cl_globals.cp_image_prefix + "summary_24b.png";
+                img_24.Source = cl_globals.cp_image_prefix + "summary_24b.png";
                 img_7.Source = cl_globals.cp_image_prefix + "summary_7b.png";
                 img_14.Source = cl_globals.cp_image_prefix + "summary_14b.png";
             }
             else
             {
-                img_s.Source = cl_globals.cp_image_prefix + "summary_24.png";
+                img_24.Source = cl_globals.cp_image_prefix + "summary_24.png";
                 img_7.Source = cl_globals.cp_image_prefix + "summary_7.png";
                 img_14.Source = cl_globals.cp_image_prefix + "summary_14.png";
             }
 
-            grid.Children.Add(img_s, 0, 0);
+            grid.Children.Add(img_24, 0, 0);
             grid.Children.Add(img_7, 0, 2);
             grid.Children.Add(img_14, 0, 4);
 

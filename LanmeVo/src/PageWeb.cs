@@ -200,13 +200,13 @@ namespace LanmeVo
 	    async void Wv_html_Navigated (string as_url)
 	    {
 		    if (!as_url.Equals ("about:blank")) {
-                string ls1;
+                string ls_body;
                 if (cp_hybrid)
-                    ls1 = await this.wv_htmlHWV.EvaluateJavascript("document.body.innerHTML;");
+                    ls_body = await this.wv_htmlHWV.EvaluateJavascript("document.body.innerHTML;");
                 else
-                    ls1 = await this.wv_html.EvaluateJavascript("document.body.innerHTML;");
+                    ls_body = await this.wv_html.EvaluateJavascript("document.body.innerHTML;");
 
-                if (ls1.Length > 2)
+                if (ls_body.Length > 2)
                     ai_loading.IsVisible = false;
             }
 	    }
@@ -221,78 +221,79 @@ namespace LanmeVo
 	    /// </summary>
 	    void Wv_html_Navigating (string as_url)
 	    {
-		    Boolean lb_pdf;
-		    Int32 i1;
-		    Int32 i2;
-		    String ls1;
-		    String ls2;
-		    String ls3;
-		    String ls_modified;
-		    String ls_title_pdf;
+		    bool lb_pdf;
+		    int li_attachment;
+		    int li_amp;
+		    string ls_payload;
+		    string ls_url;
+		    string ls_encrypted;
+		    string ls_escaped;
+		    string ls_rest;
+		    string ls_title_pdf;
 
 		    // Matches these schemes at the start of the address, ignoring case.
 		    if (as_url.StartsWith ("mailto:", StringComparison.OrdinalIgnoreCase) ||
 				    as_url.StartsWith ("sms:", StringComparison.OrdinalIgnoreCase) ||
 				    as_url.StartsWith ("tel:", StringComparison.OrdinalIgnoreCase)) {
-                var p = DependencyService.Get<Icl_actions>(DependencyFetchTarget.GlobalInstance);
-                p.cf_action_url (as_url);
+                var lcl_action = DependencyService.Get<Icl_actions>(DependencyFetchTarget.GlobalInstance);
+                lcl_action.cf_action_url (as_url);
 			    return;
 		    }
 
-		    i1 = as_url.IndexOf ("Image/Attachment?a=");
-		    // The check is > 0 rather than >= 0, so a match at index 0 counts as not found. i1 > 0
-		    // is checked again later to mean "is an attachment link".
-		    if (i1 > 0) 
+		    li_attachment = as_url.IndexOf ("Image/Attachment?a=");
+		    // The check is > 0 rather than >= 0, so a match at index 0 counts as not found.
+		    // li_attachment > 0 is checked again later to mean "is an attachment link".
+		    if (li_attachment > 0) 
 		    {
-			    cl_encrypt ic_encrypt = new cl_encrypt ();
+			    cl_encrypt lo_encrypt = new cl_encrypt ();
 
-			    // 19 is the length of "Image/Attachment?a=". ls3 is the encrypted value;
+			    // 19 is the length of "Image/Attachment?a=". ls_escaped is the encrypted value;
 			    // everything after the first '&' is kept so it can be appended later.
-			    ls3 = as_url.Substring (i1 + 19);
-			    i2 = ls3.IndexOf ('&');
-			    if (i2 >= 0) {
-				    ls_modified = ls3.Substring (i2 + 1);
-				    ls3 = ls3.Substring (0, i2);
+			    ls_escaped = as_url.Substring (li_attachment + 19);
+			    li_amp = ls_escaped.IndexOf ('&');
+			    if (li_amp >= 0) {
+				    ls_rest = ls_escaped.Substring (li_amp + 1);
+				    ls_escaped = ls_escaped.Substring (0, li_amp);
 			    } else
-				    ls_modified = "";
+				    ls_rest = "";
 
-			    ls2 = Uri.UnescapeDataString (ls3);
-			    ls1 = ic_encrypt.Decrypt (ls2);
+			    ls_encrypted = Uri.UnescapeDataString (ls_escaped);
+			    ls_payload = lo_encrypt.Decrypt (ls_encrypted);
 
 			    // The decrypted payload is tab-separated. Its last field is used as the PDF title.
-			    lb_pdf = ls1.IndexOf ("application/pdf", StringComparison.OrdinalIgnoreCase) >= 0;
+			    lb_pdf = ls_payload.IndexOf ("application/pdf", StringComparison.OrdinalIgnoreCase) >= 0;
 
-			    int li_pos3 = ls1.LastIndexOf ("\t");
+			    int li_pos3 = ls_payload.LastIndexOf ("\t");
 
 			    if (li_pos3 >= 0)
-				    ls_title_pdf = ls1.Substring(li_pos3+1);
+				    ls_title_pdf = ls_payload.Substring(li_pos3+1);
                 else
                     ls_title_pdf = "";
 
                 // Image types are matched with tabs on both sides, so only a whole field counts.
-                if (ls1.IndexOf ("\timage/jpeg\t", StringComparison.OrdinalIgnoreCase) >= 0 ||
-				    ls1.IndexOf ("\timage/jpg\t", StringComparison.OrdinalIgnoreCase) >= 0 ||
-				    ls1.IndexOf ("\timage/bmp\t", StringComparison.OrdinalIgnoreCase) >= 0 ||
-				    ls1.IndexOf ("\timage/png\t", StringComparison.OrdinalIgnoreCase) >= 0 ||
-				    ls1.IndexOf ("\timage/gif\t", StringComparison.OrdinalIgnoreCase) >= 0) {
+                if (ls_payload.IndexOf ("\timage/jpeg\t", StringComparison.OrdinalIgnoreCase) >= 0 ||
+				    ls_payload.IndexOf ("\timage/jpg\t", StringComparison.OrdinalIgnoreCase) >= 0 ||
+				    ls_payload.IndexOf ("\timage/bmp\t", StringComparison.OrdinalIgnoreCase) >= 0 ||
+				    ls_payload.IndexOf ("\timage/png\t", StringComparison.OrdinalIgnoreCase) >= 0 ||
+				    ls_payload.IndexOf ("\timage/gif\t", StringComparison.OrdinalIgnoreCase) >= 0) {
 				    // For images, the "stream" field is switched to "inline" and the payload is
 				    // encrypted again. The URL is rebuilt as prefix + payload + remaining query.
-				    ls1 = ls1.Replace ("\tstream\t", "\tinline\t");
-				    ls1 = ic_encrypt.Encrypt (ls1);
-				    ls2 = System.Net.WebUtility.UrlEncode (ls1);
-				    ls1 = as_url.Substring (0, i1 + 19) + ls2 + (ls_modified == "" ? "" : "&" + ls_modified);
+				    ls_payload = ls_payload.Replace ("\tstream\t", "\tinline\t");
+				    ls_payload = lo_encrypt.Encrypt (ls_payload);
+				    ls_encrypted = System.Net.WebUtility.UrlEncode (ls_payload);
+				    ls_url = as_url.Substring (0, li_attachment + 19) + ls_encrypted + (ls_rest == "" ? "" : "&" + ls_rest);
 			    } else
-				    ls1 = as_url;
+				    ls_url = as_url;
 		    } else {
 			    // Outside attachment links, a URL counts as a PDF only if it mentions
 			    // application/pdf and is not already going through /pdfjs/. This stops the viewer
 			    // from being rerouted again.
 			    lb_pdf = as_url.IndexOf ("application/pdf", StringComparison.OrdinalIgnoreCase) >= 0 && (as_url.IndexOf("/pdfjs/") == -1);
-			    ls1 = as_url;
+			    ls_url = as_url;
 			    ls_title_pdf= "";
 		    }
 
-		    if (lb_pdf || i1 > 0) {
+		    if (lb_pdf || li_attachment > 0) {
                 if (ls_title_pdf == "")
                 {
                     // When there is no title in the payload, the title falls back to whatever
@@ -304,15 +305,15 @@ namespace LanmeVo
                     }
                 }
                 if (lb_pdf) {
-				    EnewsController ic = new EnewsController ();
-                    ic.cf_show_url(this, ls_title_pdf, ls1, lb_pdf);
+				    EnewsController lo_controller = new EnewsController ();
+                    lo_controller.cf_show_url(this, ls_title_pdf, ls_url, lb_pdf);
 				    return;
 			    } else {
                     // A non-PDF attachment is reloaded in place with the rewritten URL.
                     if (cp_hybrid)
-                        wv_htmlHWV.Uri = ls1;
+                        wv_htmlHWV.Uri = ls_url;
                     else
-                        wv_html.Uri = ls1;
+                        wv_html.Uri = ls_url;
                 }
 
 		    } else
@@ -346,9 +347,9 @@ namespace LanmeVo
 			    l_title.Text = "Downloading " + is_title;
 			    ai_loading.IsVisible = true;
 
-                var p = DependencyService.Get<Icl_pdf>(DependencyFetchTarget.GlobalInstance);
+                var lcl_pdf = DependencyService.Get<Icl_pdf>(DependencyFetchTarget.GlobalInstance);
 
-                p.cf_open_pdf(is_url, null, this);
+                lcl_pdf.cf_open_pdf(is_url, null, this);
 
             }
 	    }
@@ -370,9 +371,9 @@ namespace LanmeVo
 	    /// Returns false when it only restored the web view from the download view. Returns true
 	    /// when the caller should carry on with normal back navigation.
 	    /// </summary>
-	    public Boolean cf_go_back()
+	    public bool cf_go_back()
 	    {
-		    Boolean lb_vis;
+		    bool lb_vis;
 		
 		    if (cp_hybrid)
                 lb_vis = wv_htmlHWV.IsVisible;
@@ -390,7 +391,7 @@ namespace LanmeVo
 		    }
 		    return true;
 	    }
-        public Boolean cp_hybrid
+        public bool cp_hybrid
         {
             get
             {

@@ -21,7 +21,7 @@ namespace LanmeVo
         ActivityIndicator ai_loading;
         ProgressBar pb_download;
 
-        public PageWebPDF(NewsLetter_ex anews_item, Boolean ab_include_stats)
+        public PageWebPDF(NewsLetter_ex anews_item, bool ab_include_stats)
         {
             l_title = new Label { Text = "" };
             l_title.TranslationY = 8;
@@ -60,7 +60,7 @@ namespace LanmeVo
 
             is_url = iNewsLetter_ex.attachment;
 
-            String ls_did = System.Net.WebUtility.UrlEncode(cl_globals.cp_device_id);
+            string ls_did = System.Net.WebUtility.UrlEncode(cl_globals.cp_device_id);
 
             // The parameters are appended with '&' and no check, so this assumes the attachment
             // URL already has a query string.
@@ -70,7 +70,7 @@ namespace LanmeVo
             wv_html.Navigated += Wv_html_Navigated;
             wv_html.Navigating += Wv_html_Navigating;
 
-            // This StackLayout is replaced at 448 by mainLayout, which is what the page actually
+            // This StackLayout is replaced below by mainLayout, which is what the page actually
             // shows.
             var outerLayout = new StackLayout { BackgroundColor = cl_globals.cp_c_list_header, Children = { l_title, ai_loading, pb_download, wv_html } };
             Content = outerLayout;
@@ -123,12 +123,12 @@ namespace LanmeVo
 
             Title = cl_globals.cp_csi;
         }
-        void Wv_html_Navigating(String as_url)
+        void Wv_html_Navigating(string as_url)
         {
             ai_loading.IsVisible = true;
         }
 
-        void Wv_html_Navigated(String as_url)
+        void Wv_html_Navigated(string as_url)
         {
             if (!as_url.Equals("about:blank"))
                 ai_loading.IsVisible = false;
@@ -165,11 +165,11 @@ namespace LanmeVo
                 l_title.Text = "Downloading " + is_title;
                 ai_loading.IsVisible = true;
 
-                var p = DependencyService.Get<Icl_pdf>(DependencyFetchTarget.GlobalInstance);
+                var lcl_pdf = DependencyService.Get<Icl_pdf>(DependencyFetchTarget.GlobalInstance);
 
                 // Passes this page in the second slot, where PageWeb passes it in the third. The
                 // receiver can tell which page type to report progress to.
-                p.cf_open_pdf(is_url, this, null);
+                lcl_pdf.cf_open_pdf(is_url, this, null);
 
 
             }
@@ -182,7 +182,7 @@ namespace LanmeVo
             {
                 ai_loading.IsVisible = false;
                 l_title.Text = l_title.Text.Replace("Downloading ", "Downloaded ");
-                String ls_append = "\n\nPlease see your PDF viewer for results.\n";
+                string ls_append = "\n\nPlease see your PDF viewer for results.\n";
                 // Android API level 31 and above: the file is described as being in the downloads
                 // folder instead of opening in a viewer.
                 if (Device.RuntimePlatform == Device.Android && DependencyService.Get<Icl_actions>(DependencyFetchTarget.GlobalInstance).cf_get_api_version() >= 31)
@@ -191,7 +191,7 @@ namespace LanmeVo
                 l_title.Text += ls_append;
             }
         }
-        public Boolean cf_go_back()
+        public bool cf_go_back()
         {
             if (!wv_html.IsVisible)
             {

@@ -57,7 +57,7 @@ namespace LanmeVo
         static bool ib_custom = false;
 
         //Local stored preferences for moving from old tokens
-        static string ib_old_token_preferences_found = "";
+        static string is_old_token_preferences_found = "";
 
         // PUSH
         static Color ic_push_background = Color.FromRgb(140,200,255);
@@ -103,16 +103,16 @@ namespace LanmeVo
         { 
             get 
             { 
-                string sp_source = "";
-                if (App.AppSettings.cp_device == "Android") { sp_source = "G"; }
+                string ls_source = "";
+                if (App.AppSettings.cp_device == "Android") { ls_source = "G"; }
                 else if (App.AppSettings.cp_device == "iOS") 
                 {
-                    if (Device.Idiom == TargetIdiom.Tablet) { sp_source = "P"; }
-                    else { sp_source = "I"; }
+                    if (Device.Idiom == TargetIdiom.Tablet) { ls_source = "P"; }
+                    else { ls_source = "I"; }
                 }
-                else if (App.AppSettings.cp_device == "UWP") { sp_source = "M"; }
-                else {sp_source = "M";} //must have found a windows phone or other identifier. device /source will not be correct for processing book and entitlements
-                return sp_source;
+                else if (App.AppSettings.cp_device == "UWP") { ls_source = "M"; }
+                else {ls_source = "M";} //must have found a windows phone or other identifier. device /source will not be correct for processing book and entitlements
+                return ls_source;
             } 
         } //The source. G = google, I = iOS phone, P = iOS tablet, M = Windows
         /// <summary>
@@ -123,11 +123,11 @@ namespace LanmeVo
         {
             get
             {
-                string type = "";
-                if (Device.Idiom == TargetIdiom.Tablet) type = "T";
-                else if (Device.Idiom == TargetIdiom.Desktop) type = "D";
-                else if (Device.Idiom == TargetIdiom.Phone) type = "P";
-                return type;
+                string ls_type = "";
+                if (Device.Idiom == TargetIdiom.Tablet) ls_type = "T";
+                else if (Device.Idiom == TargetIdiom.Desktop) ls_type = "D";
+                else if (Device.Idiom == TargetIdiom.Phone) ls_type = "P";
+                return ls_type;
             }
         }
         
@@ -210,7 +210,7 @@ namespace LanmeVo
                 else {return 1;}
             }
         }
-        public static string cp_old_preferences_found { get { return ib_old_token_preferences_found; } set { ib_old_token_preferences_found = value; } }
+        public static string cp_old_preferences_found { get { return is_old_token_preferences_found; } set { is_old_token_preferences_found = value; } }
 
         public static Color cp_c_push_background { get { return ic_push_background; } set { ic_push_background = value; } }
         public static Color cp_c_push_text { get { return ic_push_text; } set { ic_push_text = value; } }
