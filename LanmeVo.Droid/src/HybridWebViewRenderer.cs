@@ -44,7 +44,7 @@ namespace LanmeVo.Droid
                 webView.Settings.CacheMode = CacheModes.NoCache;
                 CookieManager cookieManager = CookieManager.Instance;
                 cookieManager.SetAcceptCookie(true);
-                if ((int)version >= 21)
+                if (version >= BuildVersionCodes.Lollipop)
                 {
                     webView.Settings.MixedContentMode = MixedContentHandling.CompatibilityMode;
                     cookieManager.SetAcceptThirdPartyCookies(webView, true);
@@ -56,8 +56,7 @@ namespace LanmeVo.Droid
             }
             if (e.OldElement != null)
             {
-                var oldElement = e.OldElement;
-                oldElement.Cleanup();
+                e.OldElement.Cleanup();
             }
             if (e.NewElement != null)
             {

@@ -71,15 +71,13 @@ namespace LanmeVo.Droid
             // if push is not available, register without a token
             if (cl_push_droid.cf_is_push_available() == false)
             {
-                var fb_service = new FirebaseListenerService();
-                var fb_receive_task = fb_service.SendRegistrationToAppServer("na");
+                _ = new FirebaseListenerService().SendRegistrationToAppServer("na");
 
             }
             // if push is available, register with an empty value
             else
             {
-                var fb_service = new FirebaseListenerService();
-                var fb_receive_task = fb_service.SendRegistrationToAppServer("");
+                _ = new FirebaseListenerService().SendRegistrationToAppServer("");
             }
 
             CreateNotificationChannel();
@@ -192,7 +190,7 @@ namespace LanmeVo.Droid
         {
             base.OnElementChanged(e);
 
-            WebViewEx webViewOld = Element as WebViewEx;
+            WebViewEx webViewElement = Element as WebViewEx;
             WebViewEx webView = e.NewElement as WebViewEx;
 
             // If the new element exists
@@ -246,13 +244,13 @@ namespace LanmeVo.Droid
                 Control.SetWebChromeClient(new WebViewExChromeClient(ic_context));
 
 
-                if (webViewOld.PDF == true)
+                if (webViewElement.PDF == true)
                 {
-                    Control.LoadUrl($"file:///android_asset/pdfjs/web/viewer.html?file={WebUtility.UrlEncode(webViewOld.Uri)}");
+                    Control.LoadUrl($"file:///android_asset/pdfjs/web/viewer.html?file={WebUtility.UrlEncode(webViewElement.Uri)}");
                 }
                 else
                 {
-                    Control.LoadUrl(webViewOld.Uri);
+                    Control.LoadUrl(webViewElement.Uri);
                 }
             }
 
@@ -343,7 +341,7 @@ namespace LanmeVo.Droid
                 Intent intent;
                 try
                 {
-                    intent = Intent.ParseUri(url, IntentUriType.Intent);
+                    intent = Intent.ParseUri(url, IntentUriType.Scheme);
                 }
                 catch (Java.Net.URISyntaxException)
                 {
@@ -431,7 +429,7 @@ namespace LanmeVo.Droid
 
         public WebViewExChromeClient(Activity context)
         {
-            this.mContext = context as Activity;
+            this.mContext = context;
         }
 
 
@@ -511,10 +509,10 @@ namespace LanmeVo.Droid
             ParcelFileDescriptor parcel = null;
             try
             {
-                var p = System.Environment.GetFolderPath(System.Environment.SpecialFolder.Personal);
-                string path = p + uri.EncodedPath;
+                var folder = System.Environment.GetFolderPath(System.Environment.SpecialFolder.Personal);
+                string path = folder + uri.EncodedPath;
                 var file = new Java.IO.File(path);
-                if (!IsWithinFolder(p, file))
+                if (!IsWithinFolder(folder, file))
                 {
                     return null;
                 }

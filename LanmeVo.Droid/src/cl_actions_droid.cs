@@ -36,11 +36,11 @@ namespace LanmeVo.Droid {
             }
         }
 
-        public void cf_action_phone(string as_number, bool ab_prefic_included = false)
+        public void cf_action_phone(string as_number, bool ab_prefix_included = false)
         {
             // v6.250
             string ls_uri = "";
-            if(ab_prefic_included) {
+            if(ab_prefix_included) {
                 int li_pos = as_number.IndexOf(":");
                 if(li_pos >= 0) {
                     ls_uri = as_number.Substring(0, li_pos+1);
@@ -48,10 +48,7 @@ namespace LanmeVo.Droid {
             } else {
                 ls_uri = "tel:";
             }
-            String li_pat = @"[^\d+]";
-            Regex li_reg = new Regex(li_pat);
-            String li_repl = "";
-            ls_uri += li_reg.Replace(as_number ?? "", li_repl);
+            ls_uri += Regex.Replace(as_number ?? "", @"[^\d+]", "");
 
             Intent laco_phone_intent = new Intent(Intent.ActionView);
             laco_phone_intent.SetData(Android.Net.Uri.Parse(ls_uri));

@@ -41,7 +41,7 @@ namespace LanmeVo.Droid {
                 ls_filename = cl_globals.cp_app_name + ".pdf";
             }
 
-            if((int)Build.VERSION.SdkInt > 30) {
+            if(Build.VERSION.SdkInt > BuildVersionCodes.R) {
                 // v6.250 for Android 12 and later request user to pick a file location using a dialogue
                 Intent intent = new Intent(Intent.ActionCreateDocument);
                 intent.AddCategory(Intent.CategoryOpenable);
@@ -66,7 +66,7 @@ namespace LanmeVo.Droid {
             iuri = uri;
             WebClient webClient = new WebClient();
             webClient.DownloadDataAsync(iuri_pdf);
-            webClient.DownloadDataCompleted += new DownloadDataCompletedEventHandler(WebClient_DownloadDataCompleted);
+            webClient.DownloadDataCompleted += WebClient_DownloadDataCompleted;
             webClient.DownloadProgressChanged += WebClient_DownloadProgressChanged;
         }
 
@@ -76,7 +76,7 @@ namespace LanmeVo.Droid {
             // v6.250
             // without a known total there is no progress to show
             if(e.TotalBytesToReceive <= 0) return;
-            double d_progress = Math.Round((100.0 / e.TotalBytesToReceive * 1.0) * (e.BytesReceived*1.0) ,0);
+            double d_progress = Math.Round(100.0 / e.TotalBytesToReceive * e.BytesReceived, 0);
             int l_progress = (int)d_progress;
             if(ip_source_p != null)
                 ip_source_p.cf_pdf_downloaded(l_progress);
@@ -87,7 +87,7 @@ namespace LanmeVo.Droid {
 
         public AsyncCompletedEventHandler DownloadFileCompleted(string as_filename)
         {
-            Action<object, AsyncCompletedEventArgs> ao_event = (sender, e) =>
+            return (sender, e) =>
             {
                 if(e.Error != null) {
                     cl_globals.cp_main_page.DisplayAlert(cl_globals.cp_app_name, "Unable to download " + as_filename + ". Please try again.", "ok");
@@ -102,9 +102,9 @@ namespace LanmeVo.Droid {
 
                     PackageManager pm = cl_push_droid.cp_context.PackageManager;
                     var activities = pm.QueryIntentActivities(intent, 0);
-                    int isIntentSafe = activities.Count;
+                    bool isIntentSafe = activities.Count > 0;
 
-                    if(isIntentSafe > 0) {
+                    if(isIntentSafe) {
                         cl_push_droid.cp_context.StartActivity(intent);
                     } else {
                         cl_globals.cp_main_page.DisplayAlert(cl_globals.cp_app_name, "No PDF viewr could be found.", "ok");
@@ -115,7 +115,6 @@ namespace LanmeVo.Droid {
                 else if(ip_source_w != null)
                     ip_source_w.cf_pdf_downloaded(100);
             };
-            return new AsyncCompletedEventHandler(ao_event);
         }
 
         void WebClient_DownloadDataCompleted(object sender, DownloadDataCompletedEventArgs e)

@@ -18,12 +18,12 @@ using Firebase.Messaging;
 
 namespace LanmeVo.Droid {
     public class cl_push_droid:Icl_push {
-        private static Xamarin.Forms.Platform.Android.FormsAppCompatActivity Context;
+        private static Xamarin.Forms.Platform.Android.FormsAppCompatActivity ic_context;
         private static bool ib_push_initialised;
 
         public static Xamarin.Forms.Platform.Android.FormsAppCompatActivity cp_context {
-            get { return Context; }
-            set { Context = value; }
+            get { return ic_context; }
+            set { ic_context = value; }
         }
 
         public bool cf_is_push_available()
@@ -68,8 +68,7 @@ namespace LanmeVo.Droid {
         public void cf_init(string as_token)
         {
             // v6.218
-            FirebaseListenerService listenService = new FirebaseListenerService();
-            Task<int> ai_did = listenService.SendRegistrationToAppServer(as_token);
+            _ = new FirebaseListenerService().SendRegistrationToAppServer(as_token);
         }
     }
 
@@ -82,14 +81,14 @@ namespace LanmeVo.Droid {
             // v6.218
             base.OnMessageReceived(message);
             var title = message.GetNotification()?.Title;
-            var message_right = message.GetNotification()?.Body;
-            SendNotification(title, message_right, message.Data);
+            var body = message.GetNotification()?.Body;
+            SendNotification(title, body, message.Data);
         }
 
-        public override async void OnNewToken(string p0)
+        public override async void OnNewToken(string token)
         {
-            base.OnNewToken(p0);
-            await SendRegistrationToAppServer(p0);
+            base.OnNewToken(token);
+            await SendRegistrationToAppServer(token);
         }
 
         void SendNotification(string title, string messageBody, IDictionary<string, string> data)

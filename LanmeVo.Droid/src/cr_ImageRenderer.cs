@@ -24,8 +24,8 @@ namespace LanmeVo.Droid {
                 int l_red = (int)(255d * l_image.Tint.R);
                 int l_green = (int)(255d * l_image.Tint.G);
                 int l_blue = (int)(255d * l_image.Tint.B);
-                Android.Graphics.Color itintAndroid = new Android.Graphics.Color(l_red, l_green, l_blue);
-                Control.SetColorFilter(itintAndroid, PorterDuff.Mode.SrcAtop);
+                Android.Graphics.Color l_tint = new Android.Graphics.Color(l_red, l_green, l_blue);
+                Control.SetColorFilter(l_tint, PorterDuff.Mode.SrcAtop);
             }
         }
     }

@@ -9,9 +9,9 @@ namespace LanmeVo
     {
         void cf_action_email(string as_to, string as_subject, string as_body, bool ab_html);
         /// <summary>
-        /// ab_prefic_included defaults to false for numbers given without their prefix.
+        /// ab_prefix_included defaults to false for numbers given without their prefix.
         /// </summary>
-        void cf_action_phone(string as_number, bool ab_prefic_included = false);
+        void cf_action_phone(string as_number, bool ab_prefix_included = false);
         void cf_action_webpage(string as_url);
         void cf_action_map(string as_address1, string as_address2);
         void cf_action_url(string as_url);

@@ -53,7 +53,7 @@ namespace Android.Content
     [Flags]
     public enum ActivityFlags { GrantReadUriPermission = 0x1, ClearTop = 0x4000000 }
 
-    public enum IntentUriType { Intent = 1 }
+    public enum IntentUriType { Scheme = 1 }
 
     public enum IntentFilterPriority { LowPriority = -1000 }
 

@@ -7,7 +7,7 @@ namespace Android.OS
 {
     public class Bundle : Java.Lang.Object { }
 
-    public enum BuildVersionCodes { Lollipop = 21, O = 26 }
+    public enum BuildVersionCodes { Lollipop = 21, O = 26, R = 30 }
 
     public static class Build
     {
