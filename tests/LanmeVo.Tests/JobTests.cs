@@ -3,13 +3,13 @@ using Xunit;
 
 namespace LanmeVo.Tests
 {
-    /// <summary>One test per job of the plan, driven from MainActivity as a person uses the phone.</summary>
+    /// <summary>One test per job the app does, driven from MainActivity as a person uses the phone.</summary>
     public class JobTests
     {
         const string GH = "Greenhill Primary School", NoSchool = "label: No schools have been selected. Please select a school from the + toolbar item.";
 
         [Fact]
-        public void Job01_StartRegistersTheDeviceAndShowsBooksOrMasterDetail()
+        public void StartRegistersTheDeviceAndShowsBooksOrMasterDetail()
         {
             using (var p = new Phone())
             {
@@ -27,7 +27,7 @@ namespace LanmeVo.Tests
         }
 
         [Fact]
-        public void Job02_AddASchoolByNameStoresItAndRegistersItForPush()
+        public void AddASchoolByNameStoresItAndRegistersItForPush()
         {
             using var p = new Phone();
             p.Launch();
@@ -43,7 +43,7 @@ namespace LanmeVo.Tests
         }
 
         [Fact]
-        public void Job03_FavouritesChoosesTheCurrentSchool()
+        public void FavouritesChoosesTheCurrentSchool()
         {
             using var p = new Phone();
             p.Launch();
@@ -57,7 +57,7 @@ namespace LanmeVo.Tests
         }
 
         [Fact]
-        public void Job04_BooksListSignUpTextHeaderImageAndPullToRefresh()
+        public void BooksListSignUpTextHeaderImageAndPullToRefresh()
         {
             using var p = new Phone();
             p.Launch();
@@ -72,7 +72,7 @@ namespace LanmeVo.Tests
         }
 
         [Fact]
-        public void Job05_ReadingANewsletterMarksItReadAtTheService()
+        public void ReadingANewsletterMarksItReadAtTheService()
         {
             using var p = new Phone();
             p.Launch();
@@ -89,7 +89,7 @@ namespace LanmeVo.Tests
         }
 
         [Fact]
-        public void Job06_ProtectedPublicationOpensAfterItsPassword()
+        public void ProtectedPublicationOpensAfterItsPassword()
         {
             using var p = new Phone();
             p.Launch();
@@ -103,7 +103,7 @@ namespace LanmeVo.Tests
         }
 
         [Fact]
-        public void Job07_OtherAppSectionListsItsItemsAndOpensOne()
+        public void OtherAppSectionListsItsItemsAndOpensOne()
         {
             using var p = new Phone();
             p.Launch();
@@ -117,7 +117,7 @@ namespace LanmeVo.Tests
         }
 
         [Fact]
-        public void Job08_SchoolInformationShowsDetailsAndCounts()
+        public void SchoolInformationShowsDetailsAndCounts()
         {
             using var p = new Phone();
             p.Launch();
@@ -130,7 +130,7 @@ namespace LanmeVo.Tests
         }
 
         [Fact]
-        public void Job09_SettingsSwitchAndMarkReadReachTheService()
+        public void SettingsSwitchAndMarkReadReachTheService()
         {
             using var p = new Phone();
             p.Launch();
@@ -145,7 +145,7 @@ namespace LanmeVo.Tests
         }
 
         [Fact]
-        public void Job10_WebPageBackAndForward()
+        public void WebPageBackAndForward()
         {
             using var p = new Phone();
             p.Launch();
@@ -159,7 +159,7 @@ namespace LanmeVo.Tests
         }
 
         [Fact]
-        public void Job11_PdfDownloadsThroughThePickerOrOpensThroughThePdfProvider()
+        public void PdfDownloadsThroughThePickerOrOpensThroughThePdfProvider()
         {
             using var p = new Phone();
             p.Launch();
@@ -183,7 +183,7 @@ namespace LanmeVo.Tests
         }
 
         [Fact]
-        public void Job12_PushBecomesANotificationThatOpensThePushedNewsletter()
+        public void PushBecomesANotificationThatOpensThePushedNewsletter()
         {
             using var p = new Phone();
             p.Launch();
@@ -202,7 +202,7 @@ namespace LanmeVo.Tests
         }
 
         [Fact]
-        public void Job13_OldInstallBringsItsSchoolsAcross()
+        public void OldInstallBringsItsSchoolsAcross()
         {
             using var p = new Phone();
             p.OldInstall("old-device-0001", 0, 1);
@@ -215,7 +215,7 @@ namespace LanmeVo.Tests
         }
 
         [Fact]
-        public void Job14_DeviceActionsStartOtherApps()
+        public void DeviceActionsStartOtherApps()
         {
             using var p = new Phone();
             Assert.Contains("started: REQUEST_PERMISSIONS android.permission.POST_NOTIFICATIONS,android.permission.READ_MEDIA_IMAGES,android.permission.READ_MEDIA_VIDEO", p.Launch());
